@@ -1,0 +1,10 @@
+namespace CALMENO.InnerBLL.BLL.Product.Interface
+{
+    using CALMENO.Public;
+    using System.Runtime.CompilerServices;
+
+    public interface ICallUpgradeBackManage
+    {
+        bool ExcuteUpgradCallBack(HashObject data);
+    }
+}
