@@ -1,6 +1,5 @@
 using CALMENO.DataAccess;
 using CALMENO.DataAccess.Extend;
-using CALMENO.Framework.BLL;
 using CALMENO.Framework.DAL;
 using CALMENO.Public;
 using System;

@@ -11,6 +11,10 @@ namespace CALMENO.InnerBLL.Enum
         [Description("执行成功")]
         Successed,
         [Description("执行失败")]
-        Failed
+        Failed,
+        [Description("执行成功")]
+        Success = Successed,
+        [Description("执行失败")]
+        Error = Failed
     }
 }

@@ -9,6 +9,8 @@ namespace CALMENO.InnerBLL.Enum
         [Description("试用客户")]
         Try = 1,
         [Description("付费客户")]
-        Pay = 2
+        Pay = 2,
+        [Description("付费客户")]
+        Payed = Pay
     }
 }

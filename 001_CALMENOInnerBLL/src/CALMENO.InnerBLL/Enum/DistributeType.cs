@@ -11,6 +11,8 @@ namespace CALMENO.InnerBLL.Enum
         [Description("售后")]
         Servicer,
         [Description("售后分配新客户")]
-        ServicerNewCustomer
+        ServicerNewCustomer,
+        [Description("售后分配新客户")]
+        ToRegist = ServicerNewCustomer
     }
 }

@@ -21,6 +21,8 @@ namespace CALMENO.InnerBLL.Enum
         [Description("getsysset_industry_properties")]
         get_sysset_industry_properties,
         [Description("get_salegoods_rank")]
-        get_salegoods_rank
+        get_salegoods_rank,
+        [Description("init_profile")]
+        grant_modify_auth_request = Init_Profile
     }
 }

@@ -19,6 +19,14 @@ namespace CALMENO.InnerBLL.Enum
         [Description("一体化增强版")]
         Integration_Strengthen,
         [Description("经销加盟版")]
-        Linkage
+        Linkage,
+        [Description("进销存精简版")]
+        lk800Lite_Service_Lkservice_No_Installment = Simplify,
+        [Description("进销存标准版")]
+        lk800 = Standard,
+        [Description("进销存增强版")]
+        lk800L = Strengthen,
+        [Description("经销加盟版")]
+        Franchiser = Linkage
     }
 }

@@ -33,6 +33,32 @@ namespace CALMENO.InnerBLL.Enum
         [Description("终端销量查询"), Sort(13)]
         JXSXSGL = 13,
         [Description("其他"), Sort(14)]
-        QT = 0x63
+        QT = 0x63,
+        [Description("库存")]
+        Kc = KCGL,
+        [Description("销售")]
+        Xs = XSGL,
+        [Description("采购")]
+        Cg = CGGL,
+        [Description("财务")]
+        Cw = CWGL,
+        [Description("会员")]
+        Hy = HYGL,
+        [Description("往来账")]
+        Wlz = WLDZ,
+        [Description("全流程移动支持")]
+        Ydbg = YDBG,
+        [Description("外勤人员监管")]
+        Xswq = XSWQ,
+        [Description("多门店、多仓库、异地多点协同管理")]
+        Dmd = DMD,
+        [Description("订货商城[经销商订货]")]
+        Sc = PFSC,
+        [Description("零售商城")]
+        Sc2c = LSSC,
+        [Description("下级库存统计")]
+        JxsKc = JXSKCGL,
+        [Description("终端销量查询")]
+        JxsXs = JXSXSGL
     }
 }

@@ -23,6 +23,8 @@ namespace CALMENO.InnerBLL.Enum
         [Description("客户管理系统")]
         Agent = 7,
         [Description("ERP")]
-        ERP = 8
+        ERP = 8,
+        [Description("公司客户")]
+        Company = 9
     }
 }

@@ -13,6 +13,10 @@ namespace CALMENO.InnerBLL.Enum
         [Description("代理商可见")]
         Agent,
         [Description("客户可见")]
-        Customer = 4
+        Customer = 4,
+        [Description("全部信息可见")]
+        ForDetail = ALL,
+        [Description("客户可见")]
+        SELFBUY = Customer
     }
 }

@@ -20,7 +20,7 @@ namespace CALMENO.InnerBLL.Enum
             {
                 sqlWhere = sqlWhere + "(4,5,6,7)";
             }
-            else if (visibleType == VisibleType.All)
+            else if (visibleType == VisibleType.ALL)
             {
                 sqlWhere = " true ";
             }

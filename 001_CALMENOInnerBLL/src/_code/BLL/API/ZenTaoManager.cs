@@ -1,8 +1,6 @@
-using block.util;
-using CC.DataAccess.Extend;
-using CC.Framework.Common;
+using CALMENO.DataAccess.Extend;
 using CALMENO.InnerBLL.Enum;
-using CC.Public;
+using CALMENO.Public;
 using System;
 using System.Linq;
 using System.Net;

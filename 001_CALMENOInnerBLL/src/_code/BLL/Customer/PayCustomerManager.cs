@@ -1,7 +1,6 @@
-using CC.DataAccess.Extend;
-using CC.Framework.Common;
+using CALMENO.DataAccess.Extend;
 using CALMENO.InnerBLL.Enum;
-using CC.Public;
+using CALMENO.Public;
 using System;
 
 namespace CALMENO.InnerBLL.BLL.Customer

@@ -1,8 +1,7 @@
 using System;
 using System.Text;
-using CC.Public;
-using CC.Framework.Common;
-using CC.DataAccess.Extend;
+using CALMENO.Public;
+using CALMENO.DataAccess.Extend;
 
 namespace CALMENO.InnerBLL.BLL.Customer
 {

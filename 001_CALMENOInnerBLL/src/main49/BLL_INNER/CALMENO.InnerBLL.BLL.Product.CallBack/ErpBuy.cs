@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using CC.Public;
+using CALMENO.Public;
 using CALMENO.InnerBLL.BLL.Customer;
 using CALMENO.InnerBLL.Enum;
 using CALMENO.InnerBLL.BLL.Product.Interface;
-using CC.DataAccess.Extend;
-using CC.Framework;
-using CC.Framework.DAL;
+using CALMENO.DataAccess.Extend;
+using CALMENO.Framework;
+using CALMENO.Framework.DAL;
 
 namespace CALMENO.InnerBLL.BLL.Product.CallBack
 {

@@ -1,5 +1,5 @@
-using CC.Public;
-using CC.Framework;
+using CALMENO.Public;
+using CALMENO.Framework;
 using CALMENO.InnerBLL.BLL.Product.Interface;
 
 namespace CALMENO.InnerBLL.BLL.Product.CallBack

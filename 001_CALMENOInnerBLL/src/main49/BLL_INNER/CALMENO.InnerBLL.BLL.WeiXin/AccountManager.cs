@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using CC.Public;
+using CALMENO.Public;
 using CALMENO.InnerBLL.BLL.Customer;
 using log4net;
 using System.Configuration;
-using CC.Public.Weixin;
-using CC.Framework;
-using CC.Framework.DAL;
+using CALMENO.Public.Weixin;
+using CALMENO.Framework;
+using CALMENO.Framework.DAL;
 
 namespace CALMENO.InnerBLL.BLL.WeiXin
 {

@@ -1,12 +1,9 @@
-using CC.Caching;
-using CC.DataAccess;
-using CC.DataAccess.Extend;
-using CC.Framework.DAL;
-using CC.Framework.Redis;
-using CALMENO.InnerBLL.BLL.Public;
+using CALMENO.Caching;
+using CALMENO.DataAccess;
+using CALMENO.DataAccess.Extend;
+using CALMENO.Framework.DAL;
 using CALMENO.InnerBLL.Enum;
-using CC.Public;
-using CC.Public.TreeModel;
+using CALMENO.Public;
 using System;
 using System.Collections.Generic;
 using System.Linq;

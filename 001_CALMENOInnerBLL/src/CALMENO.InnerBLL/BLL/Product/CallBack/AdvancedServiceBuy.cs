@@ -1,6 +1,6 @@
-using CC.Framework;
+using CALMENO.Framework;
 using CALMENO.InnerBLL.BLL.Product.Interface;
-using CC.Public;
+using CALMENO.Public;
 
 namespace CALMENO.InnerBLL.BLL.Product.CallBack
 {

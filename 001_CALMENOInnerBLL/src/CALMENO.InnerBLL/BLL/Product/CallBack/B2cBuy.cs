@@ -1,8 +1,8 @@
-using CC.DataAccess.Extend;
+using CALMENO.DataAccess.Extend;
 using CALMENO.InnerBLL.BLL.Customer;
 using CALMENO.InnerBLL.BLL.Product.Interface;
 using CALMENO.InnerBLL.Enum;
-using CC.Public;
+using CALMENO.Public;
 using System;
 using System.Text;
 

@@ -1,7 +1,6 @@
 namespace CALMENO.InnerBLL.BLL.WeiXin
 {
     using CALMENO.Public;
-    using CALMENO.Public.Interface;
     using CALMENO.DataAccess;
 
     public enum EnumWXShareOpType

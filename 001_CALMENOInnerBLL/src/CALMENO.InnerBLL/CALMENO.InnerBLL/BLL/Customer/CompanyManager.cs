@@ -6,9 +6,9 @@ using System.Linq.Expressions;
 using System.Net;
 using System.Text;
 using System.Web;
-using CC.DataAccess.Extend;
-using CC.Framework;
-using CC.Public;
+using CALMENO.DataAccess.Extend;
+using CALMENO.Framework;
+using CALMENO.Public;
 using CALMENO.InnerBLL.Enum;
 using log4net;
 

@@ -1,28 +1,19 @@
 using System;
 using System.Linq;
 using System.Text;
-using CC.Public;
-using CC.DataAccess;
-using CC.DataAccess.Extend;
-using CC.DataAccess.SqlServer;
+using CALMENO.Public;
+using CALMENO.DataAccess;
+using CALMENO.DataAccess.Extend;
 using CALMENO.InnerBLL.BLL.Agent;
 using log4net;
 using System.Data;
-using CC.Framework.DAL;
+using CALMENO.Framework.DAL;
 using CALMENO.InnerBLL.Enum;
-using CC.Caching;
-using CC.Framework;
-using CC.Framework.Resource;
-using CC.Framework.Cache;
-using CC.Framework.Actions;
-using CC.Framework.Extension;
-using CC.Framework.ParsingTab;
+using CALMENO.Caching;
+using CALMENO.Framework;
 using System.Data.SqlClient;
 using System.Text.RegularExpressions;
 using System.Configuration;
-using CALMENO.InnerBLL.BLL.Wechat;
-using CC.Framework.OuterAPI;
-using CALMENO.InnerBLL.BLL.Message;
 
 namespace CALMENO.InnerBLL.BLL.Customer
 {
@@ -39,7 +30,7 @@ namespace CALMENO.InnerBLL.BLL.Customer
         /// 客户登录后的业务处理（调整客户等级、分配服务专员、添加跟进任务）
         /// </summary>
         /// <param name="user"></param>
-        public void AfterLogin(CC.Framework.User user)
+        public void AfterLogin(CALMENO.Framework.User user)
         {
             long companyid = user.CurrentProfileid;
             HashObject company = this.GetAllInfo(companyid);
@@ -639,7 +630,7 @@ namespace CALMENO.InnerBLL.BLL.Customer
                     if (init_res.GetValue<bool>("success", false))
                     {
                         //添加 rpc 缓存
-                        CC.Framework.CacheManager.SetRequestCache(RequestCacheKey.HasRegisterSuccess, init_res, 0);
+                        CALMENO.Framework.CacheManager.SetRequestCache(RequestCacheKey.HasRegisterSuccess, init_res, 0);
                         this.WriteRegLog(registertype_name + "注册成功", "POST_REGISTER_END", data.ToJsonString(), data);
                         this.WriteRegLog(data.GetString("cookieId"), "CookieID", newcid.ToString(), data);
                         ts.Complete();
@@ -666,7 +657,7 @@ namespace CALMENO.InnerBLL.BLL.Customer
                     DeleteCompanyById(newcid);
                 }
                 success = false;
-                var init_res = CC.Framework.CacheManager.GetRequestCache(RequestCacheKey.HasRegisterSuccess);
+                var init_res = CALMENO.Framework.CacheManager.GetRequestCache(RequestCacheKey.HasRegisterSuccess);
 
                 this.WriteRegLog(registertype_name + "注册失败（ERP初始化失败）", "POST_REGISTER_END", init_res.ToJsonString() + "【异常信息】:" + ex.Message, data);
                 LogManager.GetLogger("客户注册").Error("账套初始化错误：" + init_res.ToJsonString() + Tools.LoadInnerCfg("erp_interface_url"), ex);
@@ -1105,10 +1096,10 @@ namespace CALMENO.InnerBLL.BLL.Customer
             {
                 try
                 {
-                    res["data"] = CC.Framework.UserLogin.GetCompany(companyname);
+                    res["data"] = CALMENO.Framework.UserLogin.GetCompany(companyname);
                     res["success"] = true;
                 }
-                catch (CC.Framework.CompanyNotFoundException)
+                catch (CALMENO.Framework.CompanyNotFoundException)
                 {
                     res["success"] = false;
                     res["errcode"] = "company not found";
@@ -1232,8 +1223,8 @@ namespace CALMENO.InnerBLL.BLL.Customer
             }
 
             servicename = string.IsNullOrEmpty(servicename) ? "专属客服" : servicename;
-            tel = string.IsNullOrEmpty(tel) ? Framework.Tools.LoadInnerCfg("official_tell") : tel;
-            qq = string.IsNullOrEmpty(qq) ? Framework.Tools.LoadInnerCfg("official_qq") : qq;
+            tel = string.IsNullOrEmpty(tel) ? Tools.LoadInnerCfg("official_tell") : tel;
+            qq = string.IsNullOrEmpty(qq) ? Tools.LoadInnerCfg("official_qq") : qq;
             return new HashObject { { "servicename", servicename }, { "cellphone", tel }, { "qq", qq } };
         }
         #endregion
