@@ -56,7 +56,10 @@ INSERT IGNORE INTO global_inner_cfg (cfg_name, cfg_value) VALUES
 ('weixin_key', 'wxkey'),
 ('work_feedback_release_time', '2016-01-01'),
 ('wxb2b2cdomain', 'wx.localhost'),
-('zentao_interface_url', 'http://127.0.0.1:18090/zentao');
+('zentao_interface_url', 'http://127.0.0.1:18090/zentao'),
+('agent_level_1_percent', '0~30'),
+('agent_level_2_percent', '30~60'),
+('agent_level_3_percent', '60~1000');
 
 -- 客户来源标志（Tools.HaveSourceFlag）
 CREATE TABLE IF NOT EXISTS global_company_source (
@@ -72,7 +75,11 @@ CREATE TABLE IF NOT EXISTS global_agent (
   agentname VARCHAR(64) NOT NULL DEFAULT '',
   agentrealname VARCHAR(128) NOT NULL DEFAULT '',
   phone VARCHAR(32) NOT NULL DEFAULT '',
-  show_free INT NOT NULL DEFAULT 0
+  show_free INT NOT NULL DEFAULT 0,
+  flag INT NOT NULL DEFAULT 0,
+  pactenddate DATETIME NOT NULL DEFAULT '2099-12-31',
+  percent DECIMAL(10,4) NOT NULL DEFAULT 0,
+  distribut_count INT NOT NULL DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS global_agent_op (
   userid BIGINT AUTO_INCREMENT PRIMARY KEY,
@@ -81,12 +88,76 @@ CREATE TABLE IF NOT EXISTS global_agent_op (
   userrealname VARCHAR(64) NOT NULL DEFAULT '',
   password VARCHAR(64) NOT NULL DEFAULT '',
   roleid INT NOT NULL DEFAULT 0,
+  su INT NOT NULL DEFAULT 0,
+  groupid BIGINT NOT NULL DEFAULT 0,
+  higher_up BIGINT NOT NULL DEFAULT 0,
+  cannormal INT NOT NULL DEFAULT 0,
+  canformal INT NOT NULL DEFAULT 0,
+  is_first_saler INT NOT NULL DEFAULT 0,
   openid VARCHAR(64) NOT NULL DEFAULT '',
+  weixin_account VARCHAR(64) NOT NULL DEFAULT '',
   tel VARCHAR(32) NOT NULL DEFAULT '',
   qq VARCHAR(32) NOT NULL DEFAULT '',
-  validate_code VARCHAR(32) NOT NULL DEFAULT '',
+  validate_code VARCHAR(64) NOT NULL DEFAULT '',
   is_locked INT NOT NULL DEFAULT 0,
-  is_forbidden INT NOT NULL DEFAULT 0
+  is_forbidden INT NOT NULL DEFAULT 0,
+  modifytime DATETIME NULL
+);
+-- 经销商的分配比例（按版本：ult_p 比例，ult_c 已分配数；percenttype 0 销售 1 客服 2 KA）
+CREATE TABLE IF NOT EXISTS global_agent_percent (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  userid BIGINT NOT NULL,
+  percenttype INT NOT NULL DEFAULT 0,
+  ult_p DECIMAL(10,4) NOT NULL DEFAULT 0,
+  ult_c INT NOT NULL DEFAULT 0,
+  UNIQUE KEY (userid, percenttype)
+);
+-- 行业专员的分配比例
+CREATE TABLE IF NOT EXISTS global_agent_industry_percent (
+  userid BIGINT PRIMARY KEY,
+  industrys VARCHAR(128) NOT NULL DEFAULT '',
+  percent DECIMAL(10,4) NOT NULL DEFAULT 0,
+  counts INT NOT NULL DEFAULT 0
+);
+-- 按地区自动分配经销商
+CREATE TABLE IF NOT EXISTS global_agent_auto_address (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  agentid BIGINT NOT NULL,
+  address VARCHAR(64) NOT NULL,
+  percent DECIMAL(10,4) NOT NULL DEFAULT 0,
+  max_day_count INT NOT NULL DEFAULT 0,
+  max_week_count INT NOT NULL DEFAULT 0,
+  max_month_count INT NOT NULL DEFAULT 0,
+  count_for_day INT NOT NULL DEFAULT 0,
+  count_for_week INT NOT NULL DEFAULT 0,
+  count_for_month INT NOT NULL DEFAULT 0,
+  count_for_total INT NOT NULL DEFAULT 0,
+  last_distribute_time DATETIME NULL
+);
+CREATE TABLE IF NOT EXISTS global_agent_domain (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  agentid BIGINT NOT NULL,
+  domain VARCHAR(128) NOT NULL
+);
+CREATE TABLE IF NOT EXISTS global_agent_trust (
+  agentid BIGINT PRIMARY KEY,
+  service_trust INT NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS global_agent_property (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  agentid BIGINT NOT NULL,
+  k VARCHAR(64) NOT NULL,
+  v VARCHAR(512) NOT NULL DEFAULT ''
+);
+CREATE TABLE IF NOT EXISTS global_agent_contacts (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  agentid BIGINT NOT NULL,
+  name VARCHAR(64) NOT NULL DEFAULT '',
+  qq VARCHAR(32) NOT NULL DEFAULT '',
+  tel VARCHAR(32) NOT NULL DEFAULT '',
+  qqtype INT NOT NULL DEFAULT 0,
+  contacttype INT NOT NULL DEFAULT 1,
+  ismain INT NOT NULL DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS global_agent_apply (
   applyid BIGINT AUTO_INCREMENT PRIMARY KEY,
@@ -109,8 +180,8 @@ CREATE TABLE IF NOT EXISTS global_agent_apply (
   carriers VARCHAR(64) NOT NULL DEFAULT '',
   addtime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
-INSERT IGNORE INTO global_agent (agentid, agentname, agentrealname, phone) VALUES
-(1, 'default', '默认经销商', '400-000-0000');
+INSERT IGNORE INTO global_agent (agentid, agentname, agentrealname, phone, percent) VALUES
+(1, 'default', '默认经销商', '400-000-0000', 1);
 
 -- 客户公司
 CREATE TABLE IF NOT EXISTS global_company (
@@ -118,15 +189,272 @@ CREATE TABLE IF NOT EXISTS global_company (
   companyname VARCHAR(64) NOT NULL DEFAULT '',
   companyrealname VARCHAR(128) NOT NULL DEFAULT '',
   cellphone VARCHAR(32) NOT NULL DEFAULT '',
+  contacts VARCHAR(64) NOT NULL DEFAULT '',
+  telephone VARCHAR(32) NOT NULL DEFAULT '',
+  qq VARCHAR(32) NOT NULL DEFAULT '',
+  email VARCHAR(128) NOT NULL DEFAULT '',
+  isexp INT NOT NULL DEFAULT 1,
+  scale INT NOT NULL DEFAULT 0,
+  drpusercount INT NOT NULL DEFAULT 0,
+  industry INT NOT NULL DEFAULT 0,
+  ifinit INT NOT NULL DEFAULT 0,
+  regtype INT NOT NULL DEFAULT 0,
+  register_type INT NOT NULL DEFAULT 0,
+  is_for_free INT NOT NULL DEFAULT 0,
+  fromhost VARCHAR(255) NOT NULL DEFAULT '',
+  fromurl VARCHAR(512) NOT NULL DEFAULT '',
+  fromhostkeywords VARCHAR(255) NOT NULL DEFAULT '',
+  fromhostsearchwords VARCHAR(255) NOT NULL DEFAULT '',
+  sourceflag INT NOT NULL DEFAULT 0,
+  follow_type INT NOT NULL DEFAULT 0,
+  nextfollowtime DATETIME NULL,
+  lastfollowtime DATETIME NULL,
+  lastservicefllowtime DATETIME NULL,
+  active_space INT NOT NULL DEFAULT 0,
+  active_type INT NOT NULL DEFAULT 0,
+  addtime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+  lastlogindate DATETIME NULL,
+  expiredate DATETIME NULL,
+  paytime DATETIME NULL,
+  customerlevel INT NOT NULL DEFAULT 0,
+  customertype INT NOT NULL DEFAULT 1,
+  parentid BIGINT NOT NULL DEFAULT 0,
   agentid BIGINT NOT NULL DEFAULT 0,
   salerid BIGINT NOT NULL DEFAULT 0,
   serviceid BIGINT NOT NULL DEFAULT 0,
+  promoterid BIGINT NOT NULL DEFAULT 0,
+  fromcustomer BIGINT NOT NULL DEFAULT 0,
+  service_exclusive INT NOT NULL DEFAULT 0,
+  is_register_for_service INT NOT NULL DEFAULT 0,
+  is_filiale INT NOT NULL DEFAULT 0,
+  agent_trust INT NOT NULL DEFAULT 0,
+  is_login_again INT NOT NULL DEFAULT 0,
+  area_country VARCHAR(64) NOT NULL DEFAULT '',
+  area_province VARCHAR(64) NOT NULL DEFAULT '',
+  area VARCHAR(64) NOT NULL DEFAULT '',
+  carriers VARCHAR(64) NOT NULL DEFAULT '',
+  register_score INT NOT NULL DEFAULT 0,
   isnewversion INT NOT NULL DEFAULT 1,
+  lk_version INT NOT NULL DEFAULT 0,
+  productversion INT NOT NULL DEFAULT 0,
+  register_version INT NOT NULL DEFAULT 0,
+  hascrmoa INT NOT NULL DEFAULT 0,
+  ifoldpay INT NOT NULL DEFAULT 0,
+  usercount INT NOT NULL DEFAULT 0,
+  franchiser_usercount INT NOT NULL DEFAULT 0,
+  is_for_franchiser INT NOT NULL DEFAULT 0,
+  ediusercount INT NOT NULL DEFAULT 0,
+  b2b_has INT NOT NULL DEFAULT 0,
+  b2b_version INT NOT NULL DEFAULT 0,
+  b2b_customertype INT NOT NULL DEFAULT 1,
+  b2b_opcount INT NOT NULL DEFAULT 0,
+  b2b_expiredate DATETIME NULL,
+  b2c_has INT NOT NULL DEFAULT 0,
+  b2c_usercount INT NOT NULL DEFAULT 0,
+  b2c_version INT NOT NULL DEFAULT 0,
+  b2c_customertype INT NOT NULL DEFAULT 1,
+  b2c_expiredate DATETIME NULL,
+  stars INT NOT NULL DEFAULT 0,
   use_type INT NOT NULL DEFAULT 0,
   use_supportid BIGINT NOT NULL DEFAULT 0,
   use_userid BIGINT NOT NULL DEFAULT 0,
   use_remark VARCHAR(255) NOT NULL DEFAULT '',
-  use_modifytime DATETIME NULL
+  use_modifytime DATETIME NULL,
+  KEY (cellphone)
+);
+CREATE TABLE IF NOT EXISTS global_company_shard (
+  companyid BIGINT PRIMARY KEY,
+  shardid INT NOT NULL
+);
+CREATE TABLE IF NOT EXISTS global_shard (
+  shardid INT PRIMARY KEY,
+  appdomain VARCHAR(128) NOT NULL DEFAULT '',
+  erpdomain VARCHAR(128) NOT NULL DEFAULT ''
+);
+INSERT IGNORE INTO global_shard (shardid, appdomain, erpdomain) VALUES (1, 'app.localhost', 'erp.localhost');
+CREATE TABLE IF NOT EXISTS global_company_contact (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  companyid BIGINT NOT NULL,
+  contacter VARCHAR(64) NOT NULL DEFAULT '',
+  position VARCHAR(64) NOT NULL DEFAULT '',
+  cellphone VARCHAR(32) NOT NULL DEFAULT '',
+  is_default INT NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS global_company_extend (
+  companyid BIGINT PRIMARY KEY,
+  indurstry VARCHAR(64) NOT NULL DEFAULT '',
+  business VARCHAR(64) NOT NULL DEFAULT '',
+  staff_size VARCHAR(32) NOT NULL DEFAULT '',
+  is_manage_kc INT NOT NULL DEFAULT 1, is_manage_dmd INT NOT NULL DEFAULT 1, is_manage_xs INT NOT NULL DEFAULT 1,
+  is_manage_cg INT NOT NULL DEFAULT 1, is_manage_cw INT NOT NULL DEFAULT 1, is_manage_wlz INT NOT NULL DEFAULT 1,
+  is_manage_hy INT NOT NULL DEFAULT 1, is_manage_sc INT NOT NULL DEFAULT 1, is_manage_ydbg INT NOT NULL DEFAULT 1,
+  is_manage_xswq INT NOT NULL DEFAULT 1, is_manage_sc_2c INT NOT NULL DEFAULT 1, is_manage_jxs_kc INT NOT NULL DEFAULT 1,
+  is_manage_jxs_xs INT NOT NULL DEFAULT 1,
+  manage_busniness VARCHAR(255) NOT NULL DEFAULT '',
+  difficult_point VARCHAR(512) NOT NULL DEFAULT '',
+  register_score INT NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS global_company_domain (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  companyid BIGINT NOT NULL,
+  domain VARCHAR(128) NOT NULL,
+  domain_type INT NOT NULL
+);
+CREATE TABLE IF NOT EXISTS global_company_distribute_log (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  companyid BIGINT NOT NULL,
+  userid BIGINT NOT NULL,
+  distribute_type INT NOT NULL DEFAULT 0,
+  des VARCHAR(128) NOT NULL DEFAULT '',
+  modifytime DATETIME NOT NULL
+);
+-- 销售预留的手机号（推荐客户）
+CREATE TABLE IF NOT EXISTS global_company_reserve (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  cellphone VARCHAR(32) NOT NULL,
+  userid BIGINT NOT NULL DEFAULT 0,
+  fromcustomer BIGINT NOT NULL DEFAULT 0,
+  is_register INT NOT NULL DEFAULT 0,
+  companyid BIGINT NOT NULL DEFAULT 0
+);
+-- 定制（KA）意向客户
+CREATE TABLE IF NOT EXISTS global_ka (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  cellphone VARCHAR(32) NOT NULL,
+  contactor VARCHAR(64) NOT NULL DEFAULT '',
+  companyname VARCHAR(128) NOT NULL DEFAULT '',
+  requirement TEXT,
+  clientip VARCHAR(64) NOT NULL DEFAULT '',
+  fromhost VARCHAR(255) NOT NULL DEFAULT '',
+  fromhostkeywords VARCHAR(255) NOT NULL DEFAULT '',
+  fromhostsearchwords VARCHAR(255) NOT NULL DEFAULT '',
+  fromurl VARCHAR(512) NOT NULL DEFAULT '',
+  sourceflag VARCHAR(32) NOT NULL DEFAULT '',
+  is_ka INT NOT NULL DEFAULT 1,
+  nextfollowtime DATETIME NULL,
+  potentiallevel INT NOT NULL DEFAULT 0,
+  agentid BIGINT NOT NULL DEFAULT 0,
+  addtime DATETIME NOT NULL,
+  country VARCHAR(64) NOT NULL DEFAULT '',
+  province VARCHAR(64) NOT NULL DEFAULT '',
+  city VARCHAR(64) NOT NULL DEFAULT '',
+  is_register INT NOT NULL DEFAULT 0,
+  companyid BIGINT NOT NULL DEFAULT 0
+);
+-- APP 下载记录（推广人按 IP）
+CREATE TABLE IF NOT EXISTS global_app_download (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  ip VARCHAR(64) NOT NULL,
+  userid BIGINT NOT NULL DEFAULT 0,
+  addtime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+CREATE TABLE IF NOT EXISTS global_company_level_modify (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  companyid BIGINT NOT NULL,
+  old_level INT NULL,
+  new_level INT NULL,
+  old_active_type INT NULL,
+  new_active_type INT NULL,
+  is_sys_change INT NOT NULL DEFAULT 0,
+  userid BIGINT NOT NULL DEFAULT 0,
+  change_time DATETIME NULL,
+  aduit_type INT NOT NULL DEFAULT 0,
+  aduit_status INT NOT NULL DEFAULT 0,
+  aduitremark VARCHAR(255) NOT NULL DEFAULT ''
+);
+CREATE TABLE IF NOT EXISTS log_register (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  ip VARCHAR(64) NOT NULL DEFAULT '',
+  user_agent VARCHAR(512) NOT NULL DEFAULT '',
+  session_id VARCHAR(64) NOT NULL DEFAULT '',
+  action VARCHAR(64) NOT NULL DEFAULT '',
+  action_result TEXT,
+  msg VARCHAR(512) NOT NULL DEFAULT '',
+  addtime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+-- 跟进记录与跟进任务
+CREATE TABLE IF NOT EXISTS global_company_follow (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  companyid BIGINT NOT NULL,
+  userid BIGINT NOT NULL,
+  content VARCHAR(512) NOT NULL DEFAULT '',
+  addtime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+CREATE TABLE IF NOT EXISTS global_company_follow_task (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  companyid BIGINT NOT NULL,
+  userid BIGINT NOT NULL,
+  target_time DATETIME NOT NULL,
+  visittype INT NOT NULL DEFAULT 1,
+  follow_reason INT NOT NULL DEFAULT 0,
+  status INT NOT NULL DEFAULT 0,
+  addtime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+-- 客户星级（累计付款金额的下限）
+CREATE TABLE IF NOT EXISTS global_customer_star (
+  id INT PRIMARY KEY,
+  min_money DECIMAL(12,2) NOT NULL
+);
+INSERT IGNORE INTO global_customer_star (id, min_money) VALUES (1, 0.01), (2, 1000), (3, 5000), (4, 20000), (5, 100000);
+-- 订单（星级按已完成订单累计）
+CREATE TABLE IF NOT EXISTS global_companyorder (
+  orderid BIGINT AUTO_INCREMENT PRIMARY KEY,
+  companyid BIGINT NOT NULL,
+  money DECIMAL(12,2) NOT NULL DEFAULT 0,
+  status INT NOT NULL DEFAULT 1
+);
+-- 注册评分与注册分配
+CREATE TABLE IF NOT EXISTS global_register_column_score (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  col_name VARCHAR(64) NOT NULL,
+  val_name VARCHAR(255) NOT NULL,
+  score INT NOT NULL DEFAULT 0,
+  is_keywords INT NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS global_register_distribute (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  userid BIGINT NOT NULL,
+  distribute_type INT NOT NULL DEFAULT 0,
+  level INT NOT NULL DEFAULT 0,
+  percent DECIMAL(10,4) NOT NULL DEFAULT 0,
+  saturation INT NOT NULL DEFAULT 0,
+  distribute_count INT NOT NULL DEFAULT 0
+);
+-- 第三方账号绑定、开放平台应用、登录令牌、操作日志
+CREATE TABLE IF NOT EXISTS global_weixin_link (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  openid VARCHAR(64) NOT NULL,
+  platform VARCHAR(32) NOT NULL,
+  profileid BIGINT NOT NULL DEFAULT 0,
+  opid BIGINT NOT NULL DEFAULT 0,
+  accesstoken VARCHAR(255) NOT NULL DEFAULT '',
+  qagentid BIGINT NOT NULL DEFAULT 0,
+  qsalerid BIGINT NOT NULL DEFAULT 0,
+  sourceflag INT NOT NULL DEFAULT 0,
+  addtime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+  KEY (openid, platform)
+);
+CREATE TABLE IF NOT EXISTS global_open_app (
+  appid VARCHAR(64) PRIMARY KEY,
+  appsecret VARCHAR(64) NOT NULL,
+  appname VARCHAR(64) NOT NULL DEFAULT '',
+  platformname VARCHAR(32) NOT NULL DEFAULT '',
+  agentid BIGINT NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS global_login_token (
+  token VARCHAR(64) PRIMARY KEY,
+  profileid BIGINT NOT NULL,
+  opid BIGINT NOT NULL,
+  platform INT NOT NULL DEFAULT 0,
+  addtime DATETIME NOT NULL
+);
+CREATE TABLE IF NOT EXISTS global_op_log (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  profileid BIGINT NOT NULL,
+  opid BIGINT NOT NULL,
+  optype INT NOT NULL,
+  content VARCHAR(512) NOT NULL DEFAULT '',
+  addtime DATETIME NOT NULL
 );
 
 -- 需求反馈（ccglobal/work、ccglobal/global_company_work）
@@ -170,6 +498,20 @@ CREATE TABLE IF NOT EXISTS global_wx_sharelog (
   createtime DATETIME NOT NULL
 );
 
+USE erp;
+
+-- ERP 账套的操作员
+CREATE TABLE IF NOT EXISTS cfg_op (
+  opid BIGINT AUTO_INCREMENT PRIMARY KEY,
+  profileid BIGINT NOT NULL,
+  username VARCHAR(64) NOT NULL,
+  mobile VARCHAR(32) NOT NULL DEFAULT '',
+  password VARCHAR(64) NOT NULL DEFAULT '',
+  su INT NOT NULL DEFAULT 0,
+  is_forbidden INT NOT NULL DEFAULT 0,
+  KEY (username)
+);
+
 USE eqishow;
 
 -- 易企秀场景与分类
@@ -193,4 +535,9 @@ INSERT IGNORE INTO cj_cate (id, name, value, type) VALUES (1, '企业宣传', '1
 
 USE ccglobal;
 -- 默认经销商的管理员（eqishow_userid 指向它）
-INSERT IGNORE INTO global_agent_op (userid, agentid, username, userrealname, roleid, tel) VALUES (1, 1, 'agent_admin', '默认经销商管理员', 5, '400-000-0000');
+INSERT IGNORE INTO global_agent_op (userid, agentid, username, userrealname, roleid, su, tel) VALUES (1, 1, 'agent_admin', '默认经销商管理员', 5, 1, '400-000-0000');
+-- 默认经销商的两名销售（按比例自动分配）
+INSERT IGNORE INTO global_agent_op (userid, agentid, username, userrealname, roleid, cannormal, is_first_saler, tel, qq) VALUES
+(2, 1, 'saler_a', '销售甲', 2, 1, 1, '13700000001', '700001'),
+(3, 1, 'saler_b', '销售乙', 2, 1, 0, '13700000002', '700002');
+INSERT IGNORE INTO global_agent_percent (userid, percenttype, ult_p) VALUES (2, 0, 0.5), (3, 0, 0.5);

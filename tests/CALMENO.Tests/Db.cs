@@ -3,6 +3,9 @@ using CALMENO.DataAccess;
 using CALMENO.Framework.DAL;
 using CALMENO.Public;
 
+//测试共用一个数据库和替身程序，依次执行
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CALMENO.Tests
 {
     /// <summary>
@@ -11,6 +14,8 @@ namespace CALMENO.Tests
     internal static class Db
     {
         public static DbHelper Core => DbHelper.Create(DBType.MySql, DALConfig.CoreConnString);
+
+        public static DbHelper Erp => DbHelper.Create(DBType.MySql, System.Configuration.ConfigurationManager.ConnectionStrings["erp"].ConnectionString);
 
         public static DbHelper Eqishow => DbHelper.Create(DBType.MySql, System.Configuration.ConfigurationManager.ConnectionStrings["eqishow"].ConnectionString);
 
