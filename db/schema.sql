@@ -27,7 +27,7 @@ INSERT IGNORE INTO global_inner_cfg (cfg_name, cfg_value) VALUES
 ('distribute_score_line', '60'),
 ('erp_interface_url', 'http://127.0.0.1:18090/erp'),
 ('expire_remind_days', '7'),
-('is_promoter_percentage', '1'),
+('is_promoter_percentage', 'true'),
 ('isnewversion', '1'),
 ('max_orderid', '0'),
 ('message_for_ka', '您的定制申请验证码是{0}'),
@@ -78,6 +78,10 @@ CREATE TABLE IF NOT EXISTS global_agent (
   show_free INT NOT NULL DEFAULT 0,
   flag INT NOT NULL DEFAULT 0,
   pactenddate DATETIME NOT NULL DEFAULT '2099-12-31',
+  parentid BIGINT NOT NULL DEFAULT 0,
+  discount DECIMAL(10,4) NOT NULL DEFAULT 1,
+  lk_percent DECIMAL(10,4) NOT NULL DEFAULT 0,
+  preinmoney DECIMAL(12,2) NOT NULL DEFAULT 0,
   percent DECIMAL(10,4) NOT NULL DEFAULT 0,
   distribut_count INT NOT NULL DEFAULT 0
 );
@@ -101,6 +105,7 @@ CREATE TABLE IF NOT EXISTS global_agent_op (
   validate_code VARCHAR(64) NOT NULL DEFAULT '',
   is_locked INT NOT NULL DEFAULT 0,
   is_forbidden INT NOT NULL DEFAULT 0,
+  balance DECIMAL(12,2) NOT NULL DEFAULT 0,
   modifytime DATETIME NULL
 );
 -- 经销商的分配比例（按版本：ult_p 比例，ult_c 已分配数；percenttype 0 销售 1 客服 2 KA）
@@ -242,6 +247,12 @@ CREATE TABLE IF NOT EXISTS global_company (
   ifoldpay INT NOT NULL DEFAULT 0,
   usercount INT NOT NULL DEFAULT 0,
   franchiser_usercount INT NOT NULL DEFAULT 0,
+  franchiser_expiredate DATETIME NULL,
+  opcount INT NOT NULL DEFAULT 0,
+  is_intention INT NOT NULL DEFAULT 1,
+  is_industry_customer INT NOT NULL DEFAULT 0,
+  renew_money DECIMAL(12,2) NOT NULL DEFAULT 0,
+  renew_money_un_audit INT NOT NULL DEFAULT 0,
   is_for_franchiser INT NOT NULL DEFAULT 0,
   ediusercount INT NOT NULL DEFAULT 0,
   b2b_has INT NOT NULL DEFAULT 0,
@@ -396,12 +407,201 @@ CREATE TABLE IF NOT EXISTS global_customer_star (
   min_money DECIMAL(12,2) NOT NULL
 );
 INSERT IGNORE INTO global_customer_star (id, min_money) VALUES (1, 0.01), (2, 1000), (3, 5000), (4, 20000), (5, 100000);
--- 订单（星级按已完成订单累计）
+-- 产品目录：类型（flag 0 基础服务 1 增值服务）、产品（回调类）、价格
+CREATE TABLE IF NOT EXISTS product_type (
+  typeid BIGINT PRIMARY KEY,
+  type_name VARCHAR(64) NOT NULL,
+  flag INT NOT NULL DEFAULT 0,
+  visible_type INT NOT NULL DEFAULT 7,
+  upgrade_url VARCHAR(128) NOT NULL DEFAULT '',
+  orderindex INT NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS product_info (
+  productid BIGINT PRIMARY KEY,
+  typeid BIGINT NOT NULL,
+  product_name VARCHAR(64) NOT NULL,
+  product_flag INT NOT NULL DEFAULT 0,
+  scale_name VARCHAR(32) NOT NULL DEFAULT '',
+  scale_unit VARCHAR(16) NOT NULL DEFAULT '',
+  ultmust INT NOT NULL DEFAULT 0,
+  deal_type INT NOT NULL DEFAULT 0,
+  toformal INT NOT NULL DEFAULT 0,
+  for_set_agent INT NOT NULL DEFAULT 0,
+  visible_type INT NOT NULL DEFAULT 7,
+  orderindex INT NOT NULL DEFAULT 0,
+  img VARCHAR(255) NOT NULL DEFAULT '',
+  buy_back_url VARCHAR(128) NOT NULL DEFAULT '', buy_back_url_type INT NOT NULL DEFAULT 0,
+  renew_back_url VARCHAR(128) NOT NULL DEFAULT '', renew_back_url_type INT NOT NULL DEFAULT 0,
+  upgrade_back_url VARCHAR(128) NOT NULL DEFAULT '', upgrade_back_url_type INT NOT NULL DEFAULT 0,
+  balance_url VARCHAR(128) NOT NULL DEFAULT '', balance_url_type INT NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS product_price (
+  priceid BIGINT PRIMARY KEY,
+  productid BIGINT NOT NULL,
+  scale INT NOT NULL DEFAULT 1,
+  years INT NOT NULL DEFAULT 1,
+  price DECIMAL(12,2) NOT NULL,
+  agent_discount DECIMAL(12,2) NOT NULL DEFAULT 0,
+  visible_type INT NOT NULL DEFAULT 7
+);
+INSERT IGNORE INTO product_type (typeid, type_name, flag, upgrade_url, orderindex) VALUES
+(1, 'ERP进销存', 0, 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', 1),
+(2, 'B2B商城', 0, 'CALMENO.InnerBLL.BLL.Product.CallBack.B2bBuy', 2),
+(3, 'B2C商城', 0, 'CALMENO.InnerBLL.BLL.Product.CallBack.B2cBuy', 3),
+(4, '高级服务', 1, '', 4),
+(5, '短信语音', 1, '', 5);
+INSERT IGNORE INTO product_info (productid, typeid, product_name, product_flag, scale_name, scale_unit, deal_type, toformal, orderindex, img,
+  buy_back_url, renew_back_url, upgrade_back_url, balance_url) VALUES
+(1, 1, '进销存标准版', 2, '用户数', '个', 3, 1, 1, 'Images/product/erp.png', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', ''),
+(2, 1, '进销存增强版', 3, '用户数', '个', 3, 1, 2, '', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', ''),
+(3, 2, 'B2B商城基础版', 10, '用户数', '个', 3, 0, 3, '', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2bBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2bBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2bBuy', ''),
+(4, 3, 'B2C商城基础版', 20, '用户数', '个', 3, 0, 4, '', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2cBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2cBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2cBuy', ''),
+(5, 4, '高级报表服务', 101, '次数', '次', 1, 0, 5, '', 'CALMENO.InnerBLL.BLL.Product.CallBack.AdvancedServiceBuy', '', '', 'CALMENO.InnerBLL.BLL.Product.CallBack.AdvancedServiceBuy'),
+(6, 5, '短信包', 1, '条数', '条', 1, 0, 6, '', 'CALMENO.InnerBLL.BLL.Product.CallBack.YuntongxunCharge', '', '', 'CALMENO.InnerBLL.BLL.Product.CallBack.YuntongxunBalance');
+INSERT IGNORE INTO product_price (priceid, productid, scale, years, price, agent_discount) VALUES
+(101, 1, 1, 1, 600, 0), (102, 1, 5, 1, 3000, 0), (103, 1, 5, 2, 6000, 0), (104, 1, 5, 3, 9000, 0), (105, 1, 10, 1, 6000, 0),
+(201, 2, 1, 1, 800, 0), (202, 2, 5, 1, 4000, 0), (203, 2, 10, 1, 8000, 0),
+(301, 3, 5, 1, 2000, 0), (401, 4, 5, 1, 2000, 0),
+(501, 5, 100, 1, 500, 400), (601, 6, 1000, 1, 100, 80);
+-- 客户的产品余额、购物车
+CREATE TABLE IF NOT EXISTS global_company_product (
+  balanceid BIGINT AUTO_INCREMENT PRIMARY KEY,
+  companyid BIGINT NOT NULL,
+  productid BIGINT NOT NULL,
+  priceid BIGINT NOT NULL DEFAULT 0,
+  total_count INT NOT NULL DEFAULT 0,
+  balance_count INT NOT NULL DEFAULT 0,
+  scale INT NOT NULL DEFAULT 0,
+  years INT NOT NULL DEFAULT 0,
+  end_time DATETIME NULL
+);
+CREATE TABLE IF NOT EXISTS product_cart (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  companyid BIGINT NOT NULL,
+  priceid BIGINT NOT NULL,
+  qty INT NOT NULL DEFAULT 1,
+  addtime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+-- 短信、语音余额与增值服务（账户模型）
+CREATE TABLE IF NOT EXISTS global_company_balance (
+  companyid BIGINT PRIMARY KEY,
+  sms_balance BIGINT NOT NULL DEFAULT 0,
+  voice_balance BIGINT NOT NULL DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS global_company_balance_log (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  companyid BIGINT NOT NULL,
+  balance_type INT NOT NULL,
+  sms INT NOT NULL DEFAULT 0,
+  voice INT NOT NULL DEFAULT 0,
+  addtime DATETIME NOT NULL
+);
+CREATE TABLE IF NOT EXISTS global_company_as (
+  companyid BIGINT NOT NULL,
+  productflag INT NOT NULL,
+  total_count INT NOT NULL DEFAULT 0,
+  expiredate DATETIME NULL,
+  PRIMARY KEY (companyid, productflag)
+);
+-- 订单、明细、支付记录、业绩归属
 CREATE TABLE IF NOT EXISTS global_companyorder (
   orderid BIGINT AUTO_INCREMENT PRIMARY KEY,
   companyid BIGINT NOT NULL,
+  ordertype INT NOT NULL DEFAULT 1,
+  optype INT NOT NULL DEFAULT 2,
+  status INT NOT NULL DEFAULT 1,
+  excuteresult INT NOT NULL DEFAULT 0,
+  paytype INT NOT NULL DEFAULT 0,
+  discount DECIMAL(10,4) NOT NULL DEFAULT 1,
+  discountmoney DECIMAL(12,2) NOT NULL DEFAULT 0,
+  customermoney DECIMAL(12,2) NOT NULL DEFAULT 0,
+  customercutoff DECIMAL(12,2) NOT NULL DEFAULT 0,
+  totalmoney DECIMAL(12,2) NOT NULL DEFAULT 0,
+  cutoffmoney DECIMAL(12,2) NOT NULL DEFAULT 0,
+  promoter_money DECIMAL(12,2) NOT NULL DEFAULT 0,
+  up_promoter_money DECIMAL(12,2) NOT NULL DEFAULT 0,
+  agentid BIGINT NOT NULL DEFAULT 0,
+  opid BIGINT NOT NULL DEFAULT 0,
+  opname VARCHAR(64) NOT NULL DEFAULT '',
+  is_old_pay INT NOT NULL DEFAULT 0,
+  is_for_franchiser INT NOT NULL DEFAULT 0,
+  is_recevie_customer_money INT NOT NULL DEFAULT 0,
+  addexpire INT NOT NULL DEFAULT 0,
+  createtime DATETIME NULL,
+  paytime DATETIME NULL,
+  oldexpiredate DATETIME NULL,
+  newexpiredate DATETIME NULL,
+  recevier VARCHAR(64) NOT NULL DEFAULT '',
+  cellphone VARCHAR(32) NOT NULL DEFAULT '',
+  address VARCHAR(255) NOT NULL DEFAULT '',
+  zipcode VARCHAR(16) NOT NULL DEFAULT '',
+  remark VARCHAR(512) NOT NULL DEFAULT ''
+);
+CREATE TABLE IF NOT EXISTS global_companyorder_detail (
+  orderdetailid BIGINT AUTO_INCREMENT PRIMARY KEY,
+  orderid BIGINT NOT NULL,
+  priceid BIGINT NOT NULL,
+  product_id BIGINT NOT NULL,
+  typeid BIGINT NOT NULL,
+  oldpriceid BIGINT NOT NULL DEFAULT 0,
+  scale INT NOT NULL DEFAULT 0,
+  years INT NOT NULL DEFAULT 0,
+  qty INT NOT NULL DEFAULT 1,
+  totalmoney DECIMAL(12,2) NOT NULL DEFAULT 0,
+  sendflag INT NOT NULL DEFAULT 0,
+  backflag INT NOT NULL DEFAULT 0,
+  ModifyTime DATETIME NULL
+);
+CREATE TABLE IF NOT EXISTS global_companyorder_pay (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  orderid BIGINT NOT NULL,
+  paytype INT NOT NULL DEFAULT 0,
   money DECIMAL(12,2) NOT NULL DEFAULT 0,
-  status INT NOT NULL DEFAULT 1
+  status INT NOT NULL DEFAULT 0,
+  tradeno VARCHAR(64) NOT NULL DEFAULT '',
+  addtime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+  verifytime DATETIME NULL
+);
+CREATE TABLE IF NOT EXISTS global_companyorder_users (
+  orderid BIGINT PRIMARY KEY,
+  salerid BIGINT NOT NULL DEFAULT 0,
+  groupid BIGINT NOT NULL DEFAULT 0,
+  serviceid BIGINT NOT NULL DEFAULT 0,
+  signingid BIGINT NOT NULL DEFAULT 0
+);
+-- 经销商返点、推广员提成、专员分配记录
+CREATE TABLE IF NOT EXISTS global_agent_rebate (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  agentid BIGINT NOT NULL,
+  orderid BIGINT NOT NULL,
+  rebate DECIMAL(12,2) NOT NULL,
+  remianmoney DECIMAL(12,2) NOT NULL,
+  opid BIGINT NOT NULL DEFAULT 0,
+  oprealname VARCHAR(64) NOT NULL DEFAULT '',
+  remark VARCHAR(255) NOT NULL DEFAULT '',
+  modifytime DATETIME NOT NULL
+);
+CREATE TABLE IF NOT EXISTS global_agent_op_percentage (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  agentid BIGINT NOT NULL,
+  userid BIGINT NOT NULL,
+  orderid BIGINT NOT NULL,
+  money DECIMAL(12,2) NOT NULL,
+  remianmoney DECIMAL(12,2) NOT NULL,
+  paytype INT NOT NULL DEFAULT 0,
+  opid BIGINT NOT NULL DEFAULT 0,
+  oprealname VARCHAR(64) NOT NULL DEFAULT '',
+  modifytime DATETIME NOT NULL
+);
+CREATE TABLE IF NOT EXISTS global_agent_op_distribute (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  companyid BIGINT NOT NULL,
+  opid BIGINT NOT NULL DEFAULT 0,
+  distribute_type INT NOT NULL DEFAULT 0,
+  userid BIGINT NOT NULL DEFAULT 0,
+  olduserid BIGINT NOT NULL DEFAULT 0,
+  modifytime DATETIME NOT NULL,
+  des VARCHAR(128) NOT NULL DEFAULT ''
 );
 -- 注册评分与注册分配
 CREATE TABLE IF NOT EXISTS global_register_column_score (

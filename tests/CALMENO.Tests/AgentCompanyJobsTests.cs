@@ -142,7 +142,7 @@ namespace CALMENO.Tests
         {
             long cid = Db.NewCompany();
             Assert.False(CompanyManager.ComputeCustomerStars(cid));
-            Db.Core.ExecuteNonQuery("INSERT INTO global_companyorder (companyid, money, status) VALUES (@c, 4000, 10), (@c, 2000, 10), (@c, 90000, 9)", HashObject.CreateWith("c", cid));
+            Db.Core.ExecuteNonQuery("INSERT INTO global_companyorder (companyid, customermoney, status) VALUES (@c, 4000, 10), (@c, 2000, 10), (@c, 90000, 9)", HashObject.CreateWith("c", cid));
             Assert.True(CompanyManager.ComputeCustomerStars(cid));
             Assert.Equal(3, new CustomerManager().GetAllInfo(cid).GetInt("stars"));
 

@@ -42,10 +42,15 @@ DELETE FROM global_company WHERE companyid = @companyid;
 -- name: add_agent_distribut_count
 UPDATE global_agent SET distribut_count = distribut_count + 1 WHERE agentid = @agentid;
 -- name: compute_customer_total_money
-SELECT SUM(money) AS totalmoney FROM global_companyorder WHERE companyid = @companyid AND status = 10;
+SELECT SUM(customermoney) AS totalmoney FROM global_companyorder WHERE companyid = @companyid AND status = 10;
 -- name: get_min_star
 SELECT id FROM global_customer_star WHERE min_money <= @totalmoney ORDER BY min_money DESC LIMIT 1;
 -- name: update_customer_star
 UPDATE global_company SET stars = @stars WHERE companyid = @companyid;
 -- name: cance_customer_modify
 UPDATE global_company_level_modify SET aduit_status = 4, aduitremark = @aduitremark WHERE companyid = @companyid AND aduit_status = 0;
+-- name: getpromoter
+SELECT c.promoterid, o.su, o.higher_up FROM global_company c INNER JOIN global_agent_op o ON c.promoterid = o.userid WHERE c.companyid = @companyid;
+-- name: getcompanyusers
+SELECT c.salerid, s.groupid, s.roleid, c.serviceid, c.agent_trust, c.is_register_for_service AS type
+FROM global_company c LEFT JOIN global_agent_op s ON c.salerid = s.userid WHERE c.companyid = @companyid;
