@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Linq;
+using CALMENO.Framework;
 using CALMENO.Public;
 using MySql.Data.MySqlClient;
 using MySql.Data.Types;
@@ -39,7 +40,7 @@ namespace CALMENO.DataAccess
         /// <summary>
         /// 第一行，没有时为 null
         /// </summary>
-        public HashObject GetData(string sql, HashObject param, CommandType commandType = CommandType.Text)
+        public HashObject GetData(string sql, HashObject param = null, CommandType commandType = CommandType.Text)
         {
             return GetDataList(sql, param, 1, commandType).FirstOrDefault();
         }
@@ -47,7 +48,7 @@ namespace CALMENO.DataAccess
         /// <summary>
         /// 所有行（最多 top 行，0 为不限），没有时为空列表
         /// </summary>
-        public HashObjectList GetDataList(string sql, HashObject param, int top = 0, CommandType commandType = CommandType.Text)
+        public HashObjectList GetDataList(string sql, HashObject param = null, int top = 0, CommandType commandType = CommandType.Text)
         {
             return Run(sql, param, commandType, cmd =>
             {

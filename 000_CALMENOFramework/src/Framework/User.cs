@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Web;
 using CALMENO.DataAccess;
 using CALMENO.Framework.DAL;
 using CALMENO.Public;
@@ -26,9 +27,9 @@ namespace CALMENO.Framework
 
         public HashObject Company { get; private set; }
 
-        public long CurrentProfileid
+        public int CurrentProfileid
         {
-            get { return Company.GetLong("companyid"); }
+            get { return Company.GetInt("companyid"); }
         }
 
         public long OpID
@@ -48,6 +49,117 @@ namespace CALMENO.Framework
         {
             get { return Company.GetInt("productversion"); }
         }
+
+        public string UserName
+        {
+            get { return Operator.GetString("username"); }
+        }
+
+        public string CFullName
+        {
+            get { return Operator.GetString("username"); }
+        }
+
+        public string CellPhone
+        {
+            get { return Operator.GetString("mobile"); }
+        }
+
+        public string CompanyName
+        {
+            get { return Company.GetString("companyname"); }
+        }
+
+        /// <summary>
+        /// 账套管理员
+        /// </summary>
+        public bool IsAdministrator
+        {
+            get { return Operator.GetInt("su") == 1; }
+        }
+
+        /// <summary>
+        /// 订货账号（只能从订货入口登录）
+        /// </summary>
+        public bool IsDHOP
+        {
+            get { return Operator.GetInt("is_dhop") == 1; }
+        }
+
+        public int CustomerLevel
+        {
+            get { return Company.GetInt("customerlevel"); }
+        }
+
+        public bool HasCRMOA
+        {
+            get { return Company.GetInt("hascrmoa") == 1; }
+        }
+
+        /// <summary>
+        /// 进入产品的方式（1 B2B、2 CRM、3 OA，其他 ERP）
+        /// </summary>
+        public int EntryMode
+        {
+            get { return Operator.GetInt("entry_mode"); }
+        }
+
+        /// <summary>
+        /// 距有效期的天数
+        /// </summary>
+        public int _ExpireDay
+        {
+            get { return (int)Math.Ceiling((Company.GetDateTime("expiredate") - DateTime.Now).TotalDays); }
+        }
+
+        #region 当前登录（会话）
+        private const string SessionKey = "CALMENO_USER";
+
+        /// <summary>
+        /// 当前会话登录的操作员，未登录为 null
+        /// </summary>
+        public static User Current
+        {
+            get
+            {
+                HttpContext ctx = HttpContext.Current;
+                string login = ctx == null || ctx.Session == null ? null : ctx.Session[SessionKey] as string;
+                if (string.IsNullOrEmpty(login))
+                {
+                    return null;
+                }
+                if (ctx.Items[SessionKey] == null)
+                {
+                    string[] ids = login.Split(':');
+                    ctx.Items[SessionKey] = Load(long.Parse(ids[0]), long.Parse(ids[1]));
+                }
+                return ctx.Items[SessionKey] as User;
+            }
+        }
+
+        /// <summary>
+        /// 记入当前会话
+        /// </summary>
+        internal void SignIn()
+        {
+            HttpContext ctx = HttpContext.Current;
+            if (ctx != null && ctx.Session != null)
+            {
+                ctx.Session[SessionKey] = CurrentProfileid + ":" + OpID;
+                ctx.Items[SessionKey] = this;
+            }
+        }
+
+        public void Logoff()
+        {
+            HttpContext ctx = HttpContext.Current;
+            if (ctx != null && ctx.Session != null)
+            {
+                ctx.Session.Remove(SessionKey);
+                ctx.Items.Remove(SessionKey);
+            }
+        }
+        #endregion
 
         internal User(HashObject op, HashObject company)
         {
@@ -102,6 +214,39 @@ namespace CALMENO.Framework
         {
             Core.ExecuteNonQuery("INSERT INTO global_op_log (profileid, opid, optype, content, addtime) VALUES (@profileid, @opid, @optype, @content, NOW());",
                 HashObject.CreateWith("profileid", CurrentProfileid).With("opid", OpID).With("optype", type).With("content", content));
+        }
+        #endregion
+
+        #region 操作员手机号与密码
+        /// <summary>
+        /// 手机号能否找回密码：不能时返回原因，能时为空串
+        /// </summary>
+        public static string CheckOpMobile(string mobile)
+        {
+            return GetCompanyOpByMobile(mobile) == null ? "该手机号未绑定任何账号" : "";
+        }
+
+        /// <summary>
+        /// 手机号绑定的操作员（含公司），没有时为 null
+        /// </summary>
+        public static HashObject GetCompanyOpByMobile(string mobile)
+        {
+            HashObject op = Erp.GetData("SELECT * FROM cfg_op WHERE mobile = @mobile ORDER BY su DESC, opid LIMIT 1;", HashObject.CreateWith("mobile", mobile));
+            if (op != null)
+            {
+                HashObject company = UserLogin.GetCompany((int)op.GetLong("profileid"));
+                op["companyname"] = company == null ? "" : company.GetString("companyname");
+            }
+            return op;
+        }
+
+        /// <summary>
+        /// 重设操作员密码（opid、profileid、password），并解除锁定
+        /// </summary>
+        public static bool ResetOpPWD(HashObject data)
+        {
+            return Erp.ExecuteNonQuery("UPDATE cfg_op SET password = @pwd, try_count = 0, is_locked = 0 WHERE opid = @opid AND profileid = @profileid;",
+                HashObject.CreateWith("pwd", Crypt.CreateMD5Password(data.GetString("password"))).With("opid", data.GetLong("opid")).With("profileid", data.GetLong("profileid"))) > 0;
         }
         #endregion
 

@@ -6,6 +6,16 @@ using CALMENO.Public;
 namespace CALMENO.Framework
 {
     /// <summary>
+    /// 登录账号的类型
+    /// </summary>
+    public enum AccountType
+    {
+        公司名 = 0,
+        用户名 = 1,
+        授权手机号 = 2
+    }
+
+    /// <summary>
     /// 登录：公司与操作员的读取、第三方账号绑定、登录令牌
     /// </summary>
     public class UserLogin
@@ -65,7 +75,161 @@ namespace CALMENO.Framework
                 return null;
             }
             GetTokenInfo(user.CurrentProfileid, user.OpID, loginPlatform);
+            user.SignIn();
             return HashObject.CreateWith("user", user);
+        }
+
+        /// <summary>
+        /// 验证账号密码后绑定第三方账号并登录
+        /// </summary>
+        public static User BindLogin(string username, string password, string openid, string platform, LoginPlatform loginPlatform, AccountType type)
+        {
+            User user = ValidateLogin(username, password, loginPlatform, type, true);
+            BindUser(openid, user.CurrentProfileid, user.OpID, platform, "", 0, 0, 0);
+            return user;
+        }
+
+        /// <summary>
+        /// 以登记的 U 盾登录：{ user }，U 盾未登记时为 null
+        /// </summary>
+        public static HashObject LoginByUsbKey(string serialno, int utype)
+        {
+            HashObject key = UsbKeyBLL.GetUsbKey(serialno, utype);
+            User user = key == null ? null : User.Load(key.GetLong("profileid"), key.GetLong("opid"));
+            if (key != null && user == null)
+            {
+                throw new CompanyNotFoundException("绑定的U盾已经失效");
+            }
+            if (user == null)
+            {
+                return null;
+            }
+            user.SignIn();
+            return HashObject.CreateWith("user", user);
+        }
+        #endregion
+
+        #region 账号密码登录
+        /// <summary>
+        /// 允许连续输错密码的次数
+        /// </summary>
+        public const int MaxTryCount = 7;
+
+        public static User ValidateLogin(string username, string password, LoginPlatform platform)
+        {
+            return ValidateLogin(username, password, platform, AccountType.公司名, true);
+        }
+
+        /// <summary>
+        /// 按账号类型（用户名、授权手机号；公司名类型两者都找）登录
+        /// </summary>
+        public static User ValidateLogin(string username, string password, LoginPlatform platform, AccountType type, bool countRetry)
+        {
+            string where = type == AccountType.用户名 ? "username = @name" : (type == AccountType.授权手机号 ? "mobile = @name AND su = 1" : "(username = @name OR (mobile = @name AND su = 1))");
+            HashObjectList ops = User.Erp.GetDataList("SELECT * FROM cfg_op WHERE " + where + ";", HashObject.CreateWith("name", username));
+            if (ops.Count > 1)
+            {
+                throw new NeedAccountTypeException("账户认证冲突");
+            }
+            if (ops.Count == 0)
+            {
+                throw new OperatorNotFoundException("操作员不存在");
+            }
+            return CheckPassword(ops[0], password, countRetry);
+        }
+
+        /// <summary>
+        /// 按公司名与操作员登录
+        /// </summary>
+        public static User ValidateLogin(string username, string companyname, string password, LoginPlatform platform)
+        {
+            HashObject company = GetCompany(companyname);
+            HashObject op = User.Erp.GetData("SELECT * FROM cfg_op WHERE profileid = @profileid AND username = @name;", HashObject.CreateWith("profileid", company.GetLong("companyid")).With("name", username));
+            if (op == null)
+            {
+                throw new OperatorNotFoundException("操作员不存在");
+            }
+            return CheckPassword(op, password, true);
+        }
+
+        /// <summary>
+        /// 操作员以绑定在自己名下的 U 盾登录
+        /// </summary>
+        public static User ValidateLogin(string username, string serialno, int utype)
+        {
+            HashObject key = UsbKeyBLL.GetUsbKey(serialno, utype);
+            HashObject op = key == null ? null : User.Erp.GetData("SELECT * FROM cfg_op WHERE opid = @opid AND username = @name;", HashObject.CreateWith("opid", key.GetLong("opid")).With("name", username));
+            if (op == null)
+            {
+                throw new OperatorNotFoundException("U盾未绑定该操作员");
+            }
+            return SignIn(op);
+        }
+
+        private static User CheckPassword(HashObject op, string password, bool countRetry)
+        {
+            if (op.GetInt("is_locked") == 1)
+            {
+                throw new LimitRetryCountException("账号已被锁定");
+            }
+            HashObject key = HashObject.CreateWith("opid", op.GetLong("opid"));
+            if (op.GetString("password") != Crypt.CreateMD5Password(password))
+            {
+                int tryCount = countRetry ? op.GetInt("try_count") + 1 : 0;
+                if (countRetry)
+                {
+                    User.Erp.ExecuteNonQuery("UPDATE cfg_op SET try_count = @try_count, is_locked = @locked WHERE opid = @opid;",
+                        key.With("try_count", tryCount).With("locked", tryCount >= MaxTryCount ? 1 : 0));
+                }
+                if (tryCount >= MaxTryCount)
+                {
+                    throw new LimitRetryCountException("账号已被锁定");
+                }
+                throw new OperatorNotFoundException("密码不正确") { TryCount = tryCount };
+            }
+            User.Erp.ExecuteNonQuery("UPDATE cfg_op SET try_count = 0 WHERE opid = @opid;", key);
+            return SignIn(op);
+        }
+
+        private static User SignIn(HashObject op)
+        {
+            HashObject company = GetCompany((int)op.GetLong("profileid"));
+            if (company == null)
+            {
+                throw new CompanyNotFoundException("公司不存在");
+            }
+            if (company.GetInt("is_stop") == 1)
+            {
+                throw new CompanyStoppedException("系统被停用");
+            }
+            if (op.GetInt("is_forbidden") == 1)
+            {
+                throw new OperatorDisabledException("账号被停用");
+            }
+            User user = new User(op, company);
+            user.SignIn();
+            return user;
+        }
+
+        /// <summary>
+        /// 单点登录：以地址中的令牌（tok/token 与 s/sign）登录
+        /// </summary>
+        public static User WriteCookieFromUrl()
+        {
+            HttpRequest request = HttpContext.Current.Request;
+            string token = request["tok"] ?? request["token"];
+            string sign = request["s"] ?? request["sign"];
+            HashObject row = string.IsNullOrEmpty(token) ? null : User.Core.GetData("SELECT * FROM global_login_token WHERE token = @token;", HashObject.CreateWith("token", token));
+            if (row == null || Crypt.CreateSign(token + row.GetLong("profileid") + row.GetLong("opid"), 0, "www.vendor.example") != sign)
+            {
+                return null;
+            }
+            User user = User.Load(row.GetLong("profileid"), row.GetLong("opid"));
+            if (user != null)
+            {
+                user.SignIn();
+            }
+            return user;
         }
         #endregion
 
@@ -122,6 +286,31 @@ namespace CALMENO.Framework
         {
             return User.Core.GetData("SELECT * FROM global_weixin_link WHERE openid = @openid AND platform = @platform ORDER BY id DESC;",
                 HashObject.CreateWith("openid", openid).With("platform", platform));
+        }
+
+        /// <summary>
+        /// 扫码登录的二维码票据：{ openid（未扫描为空）, expiretime（Ticks） }，不存在时为 null
+        /// </summary>
+        public static HashObject GetOpenIdByWxTicket(string ticket)
+        {
+            return User.Core.GetData("SELECT ticket, openid, expiretime FROM global_wx_ticket WHERE ticket = @ticket;", HashObject.CreateWith("ticket", ticket ?? ""));
+        }
+
+        /// <summary>
+        /// 清除已扫描登录或已过期的票据
+        /// </summary>
+        public static void CleanWxTickt()
+        {
+            User.Core.ExecuteNonQuery("DELETE FROM global_wx_ticket WHERE openid <> '' OR expiretime <= @now;", HashObject.CreateWith("now", DateTime.Now.Ticks));
+        }
+
+        /// <summary>
+        /// 更新第三方账号的令牌与资料（openid、platform、openname、accesstoken、expire、refreshtoken、logoimg）
+        /// </summary>
+        public static int UpdateAcesstoeknByOpenId(HashObject data)
+        {
+            return User.Core.ExecuteNonQuery(@"UPDATE global_weixin_link SET accesstoken = IFNULL(@accesstoken, ''), openname = IFNULL(@openname, openname), refreshtoken = IFNULL(@refreshtoken, refreshtoken),
+                expire = IFNULL(@expire, expire), logoimg = IFNULL(@logoimg, logoimg) WHERE openid = @openid AND platform = @platform;", data);
         }
     }
 

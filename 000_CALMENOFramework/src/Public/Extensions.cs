@@ -114,6 +114,11 @@ namespace CALMENO.Public
             return string.Format(format, args);
         }
 
+        public static HashObject ToOriginHashObject(this NameValueCollection collection)
+        {
+            return collection.ToHashObject();
+        }
+
         public static HashObject ToHashObject(this NameValueCollection collection)
         {
             HashObject h = new HashObject();

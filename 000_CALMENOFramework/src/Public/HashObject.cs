@@ -140,6 +140,11 @@ namespace CALMENO.Public
             return ValueConvert.TryConvert(v, out ret) ? ret : defaultValue;
         }
 
+        public T GetValue<T>(string key)
+        {
+            return GetValue(key, default(T));
+        }
+
         public string GetValue(string key)
         {
             return GetString(key);

@@ -1,3 +1,4 @@
+using System;
 using System.Web;
 
 namespace CALMENO.Public
@@ -14,6 +15,20 @@ namespace CALMENO.Public
         {
             HttpCookie cookie = HttpContext.Current == null ? null : HttpContext.Current.Request.Cookies[name];
             return cookie == null ? "" : HttpUtility.UrlDecode(cookie.Value ?? "");
+        }
+
+        /// <summary>
+        /// 写 Cookie（值按 URL 编码；domain 为空时为当前域名）
+        /// </summary>
+        public static void WriteCookie(string name, string value, DateTime expires, string domain)
+        {
+            HttpCookie cookie = new HttpCookie(name, HttpUtility.UrlEncode(value ?? "")) { Expires = expires, Path = "/" };
+            if (!string.IsNullOrEmpty(domain))
+            {
+                cookie.Domain = domain;
+            }
+            HttpContext.Current.Response.Cookies.Set(cookie);
+            HttpContext.Current.Request.Cookies.Set(cookie);
         }
     }
 }

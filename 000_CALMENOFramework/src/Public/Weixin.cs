@@ -23,6 +23,32 @@ namespace CALMENO.Public.Weixin
             LKAGENT = 3
         }
 
+        /// <summary>
+        /// 二维码类型
+        /// </summary>
+        public enum QrType
+        {
+            TEMPORARY,
+            PERMANENT
+        }
+
+        /// <summary>
+        /// 二维码场景
+        /// </summary>
+        public enum Stype
+        {
+            HOMEPAGE
+        }
+
+        /// <summary>
+        /// 永久场景二维码：返回微信服务的 JSON（含 qrcodeurl）
+        /// </summary>
+        public static string CreateWxEverQRCode(int id, QrType qrType, Stype stype, WeixinMpType mpType)
+        {
+            return CallService(HashObject.CreateWith("method", "create_qrcode").With("sceneid", id).With("qrtype", qrType.ToString())
+                .With("stype", stype.ToString()).With("type", mpType.ToString())).ToJsonString();
+        }
+
         #region 签名
         /// <summary>
         /// 微信方式的签名：非空参数按键名排序拼成 k=v&amp;...&amp;key=secret，MD5 大写

@@ -16,14 +16,11 @@ using System.Web.Mvc.Ajax;
 using System.Web.SessionState;
 
 using CALMENO.Framework;
-using CALMENO.Framework.Common;
 using CALMENO.Public;
 using CALMENO.InnerBLL;
 using System.Configuration;
 using ThoughtWorks.QRCode.Codec;
 using System.Net;
-using ThoughtWorks.QRCode.Codec.Data;
-using ThoughtWorks.QRCode.Codec.Util;
 using System.Drawing.Imaging;
 using CALMENO.Framework.DAL;
 using CALMENO.DataAccess;

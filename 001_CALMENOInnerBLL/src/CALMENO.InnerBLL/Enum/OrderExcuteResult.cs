@@ -9,6 +9,8 @@ namespace CALMENO.InnerBLL.Enum
         [Description("正常")]
         Normal = 0,
         [Description("异常")]
-        Anomaly = 1
+        Anomaly = 1,
+        [Description("异常")]
+        Exception = Anomaly
     }
 }

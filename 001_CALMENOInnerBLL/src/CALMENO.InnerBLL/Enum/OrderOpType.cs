@@ -9,6 +9,8 @@ namespace CALMENO.InnerBLL.Enum
         [Description("客服")]
         Agent = 1,
         [Description("客户")]
-        Customer = 2
+        Customer = 2,
+        [Description("客户")]
+        PlaceOrder = Customer
     }
 }

@@ -21,6 +21,8 @@ namespace CALMENO.InnerBLL.Enum
         [Description("已完成")]
         Finished = 10,
         [Description("自动取消")]
-        AutoCanceled = 11
+        AutoCanceled = 11,
+        [Description("待付款")]
+        Placed = UnPay
     }
 }

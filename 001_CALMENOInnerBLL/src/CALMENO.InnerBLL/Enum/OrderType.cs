@@ -17,6 +17,10 @@ namespace CALMENO.InnerBLL.Enum
         [Description("基础产品补录")]
         BaseAdditional = 5,
         [Description("基础/增值服务购买")]
-        BuyBaseAndService = 6
+        BuyBaseAndService = 6,
+        [Description("基础产品新购")]
+        NEWBUY = BuyBase,
+        [Description("增值服务购买")]
+        SOFTADDSERVICE = BuyService
     }
 }

@@ -9,6 +9,8 @@ namespace CALMENO.InnerBLL.Enum
         [Description("基础服务")]
         BaseService,
         [Description("增值服务")]
-        ValueAddService
+        ValueAddService,
+        [Description("基础服务")]
+        SOFTSERVICE = BaseService
     }
 }

@@ -1,10 +1,7 @@
 using CALMENO.DataAccess;
 using CALMENO.DataAccess.Extend;
 using CALMENO.Framework;
-using CALMENO.Framework.Common.PropertyFormater;
 using CALMENO.Framework.DAL;
-using CALMENO.Framework.DataBaseHelper;
-using CALMENO.Framework.VersionCmp;
 using CALMENO.InnerBLL.BLL;
 using CALMENO.ERP.Portal.Models;
 using CALMENO.Public;

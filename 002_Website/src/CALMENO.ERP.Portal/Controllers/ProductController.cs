@@ -4,19 +4,13 @@ using System.Web;
 using System.Web.Mvc;
 using CALMENO.InnerBLL.BLL;
 using CALMENO.Framework;
-using CALMENO.Framework.Common.PropertyFormater;
 using CALMENO.ERP.Portal.Models;
-using CALMENO.Framework.Resource;
 using CALMENO.Public;
 using System.Collections.Concurrent;
 using System.Security.Principal;
 using CALMENO.DataAccess;
-using CALMENO.Framework.DataBaseHelper;
 using CALMENO.Framework.DAL;
 using CALMENO.DataAccess.Extend;
-using CALMENO.Framework.Common.Encrypt;
-using CALMENO.Framework.VersionCmp;
-using CALMENO.Framework.Serializer;
 
 namespace CALMENO.ERP.Portal.Controllers
 {

@@ -9,6 +9,14 @@ namespace CALMENO.ERP.Portal.Controllers
 {
     public class BasePortalController : Controller
     {
+        /// <summary>
+        /// 当前登录的操作员（未登录为 null）
+        /// </summary>
+        public new User User
+        {
+            get { return CALMENO.Framework.User.Current; }
+        }
+
         #region 读取上网地址URL参数
         private string getParam(string strHref, string strName)
         {

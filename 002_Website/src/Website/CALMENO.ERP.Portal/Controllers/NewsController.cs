@@ -63,7 +63,7 @@ namespace CALMENO.ERP.Portal.Controllers
             PageList.Add("classid", cid);
             if (userid > 0)
             {
-                PageList["agent_info", true] = WeiXinController.GetAgentinfoByUserId(userid);
+                PageList["agent_info", true] = new InnerBLL.BLL.WeiXin.Eqishow().GetAgentInfoByUserId(userid);
             }
             if (type == 0)
             {

@@ -11,22 +11,16 @@ using System.Web.Mvc;
 
 using CALMENO.Framework;
 using CALMENO.Framework.DAL;
-using CALMENO.Framework.Common;
 using CALMENO.InnerBLL;
-using CALMENO.InnerBLL.Model.Product;
-using CALMENO.InnerBLL.Model.Purchase;
 
-using CALMENO.InnerBLL.Service.Member;
 using CALMENO.Public;
 using CALMENO.InnerBLL.BLL.Customer;
 using CALMENO.InnerBLL.BLL.Order;
 using CALMENO.InnerBLL.Enum;
-using CALMENO.InnerBLL.BLL.Prom;
 using log4net;
 using MySql.Data.MySqlClient;
 using CALMENO.Caching;
 using ThoughtWorks.QRCode.Codec;
-using CALMENO.InnerBLL.BLL.System;
 
 namespace CALMENO.ERP.Portal.Controllers
 {
@@ -577,7 +571,7 @@ namespace CALMENO.ERP.Portal.Controllers
                     obiz.ExecuteOrder(orderid);
                     obiz.WritePromoterPercentageAndAgentRebate(orderid);
                     var h = Public.LoadOrderById(orderid);
-                    if (!CompanyManager.DoErpInterfaceByType(ErpInterface.FlushCache, CALMENO.Public.HashObject.CreateWith("companyid", h.GetLong("companyid"))).GetValue<bool>("success"))
+                    if (!CompanyManager.DoErpInterfaceByType(ErpInterface.clear_cache, CALMENO.Public.HashObject.CreateWith("companyid", h.GetLong("companyid"))).GetValue<bool>("success"))
                     {
                         throw new CCException("刷新缓存失败！");
                     }

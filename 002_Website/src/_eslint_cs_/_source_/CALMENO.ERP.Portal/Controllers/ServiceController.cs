@@ -1,4 +1,3 @@
-using CALMENO.Framework.ViewGroup;
 using CALMENO.Framework;
 using CALMENO.Public;
 using CALMENO.InnerBLL.BLL.Customer;
@@ -8,17 +7,9 @@ using System;
 using System.Web.Mvc;
 using CALMENO.InnerBLL.BLL.Order;
 using CALMENO.InnerBLL.Enum;
-using CALMENO.Framework.Plugin;
-using CALMENO.InnerBLL.BLL.Pay;
 using CALMENO.Caching;
-using CALMENO.ERP.Portal.Weixin;
-using CALMENO.Framework.Config;
 using System.Web;
-using CALMENO.Framework.Attribute;
-using CALMENO.InnerBLL.BLL.Company;
 using System.Text;
-using CALMENO.Framework.LKMSgSender;
-using CALMENO.Framework.Sms;
 
 namespace CALMENO.ERP.Portal.Controllers
 {

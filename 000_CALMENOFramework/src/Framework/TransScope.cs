@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using MySql.Data.MySqlClient;
 
-namespace CALMENO.DataAccess
+namespace CALMENO.Framework
 {
     public enum TransScopeOption
     {

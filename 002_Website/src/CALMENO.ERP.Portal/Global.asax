@@ -1,0 +1,1 @@
+<%@ Application Inherits="CALMENO.ERP.Portal.Global" Language="C#" %>
