@@ -266,6 +266,7 @@ CREATE TABLE IF NOT EXISTS global_company (
   b2c_customertype INT NOT NULL DEFAULT 1,
   b2c_expiredate DATETIME NULL,
   stars INT NOT NULL DEFAULT 0,
+  is_stop INT NOT NULL DEFAULT 0,
   use_type INT NOT NULL DEFAULT 0,
   use_supportid BIGINT NOT NULL DEFAULT 0,
   use_userid BIGINT NOT NULL DEFAULT 0,
@@ -352,12 +353,15 @@ CREATE TABLE IF NOT EXISTS global_ka (
   is_register INT NOT NULL DEFAULT 0,
   companyid BIGINT NOT NULL DEFAULT 0
 );
--- APP 下载记录（推广人按 IP）
-CREATE TABLE IF NOT EXISTS global_app_download (
+-- APP 下载记录（推广人按下载者 IP）
+CREATE TABLE IF NOT EXISTS global_appdownlog (
   id BIGINT AUTO_INCREMENT PRIMARY KEY,
-  ip VARCHAR(64) NOT NULL,
   userid BIGINT NOT NULL DEFAULT 0,
-  addtime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+  clientinfo VARCHAR(255) NOT NULL DEFAULT '',
+  ipaddress VARCHAR(64) NOT NULL,
+  count INT NOT NULL DEFAULT 1,
+  addtime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+  lasttime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 CREATE TABLE IF NOT EXISTS global_company_level_modify (
   id BIGINT AUTO_INCREMENT PRIMARY KEY,
@@ -559,6 +563,8 @@ CREATE TABLE IF NOT EXISTS global_companyorder_pay (
   money DECIMAL(12,2) NOT NULL DEFAULT 0,
   status INT NOT NULL DEFAULT 0,
   tradeno VARCHAR(64) NOT NULL DEFAULT '',
+  pay_account VARCHAR(64) NOT NULL DEFAULT '',
+  note VARCHAR(255) NOT NULL DEFAULT '',
   addtime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
   verifytime DATETIME NULL
 );
@@ -628,6 +634,10 @@ CREATE TABLE IF NOT EXISTS global_weixin_link (
   profileid BIGINT NOT NULL DEFAULT 0,
   opid BIGINT NOT NULL DEFAULT 0,
   accesstoken VARCHAR(255) NOT NULL DEFAULT '',
+  openname VARCHAR(64) NOT NULL DEFAULT '',
+  refreshtoken VARCHAR(255) NOT NULL DEFAULT '',
+  expire VARCHAR(32) NOT NULL DEFAULT '',
+  logoimg VARCHAR(255) NOT NULL DEFAULT '',
   qagentid BIGINT NOT NULL DEFAULT 0,
   qsalerid BIGINT NOT NULL DEFAULT 0,
   sourceflag INT NOT NULL DEFAULT 0,
@@ -698,6 +708,91 @@ CREATE TABLE IF NOT EXISTS global_wx_sharelog (
   createtime DATETIME NOT NULL
 );
 
+-- 短信验证码、短信记录、U 盾、扫码登录票据
+CREATE TABLE IF NOT EXISTS global_vcode (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  codetype INT NOT NULL,
+  mobile VARCHAR(32) NOT NULL,
+  code VARCHAR(16) NOT NULL,
+  addtime DATETIME NOT NULL,
+  expiretime DATETIME NOT NULL,
+  KEY (mobile, codetype)
+);
+CREATE TABLE IF NOT EXISTS global_sms_log (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  mobile VARCHAR(32) NOT NULL,
+  content VARCHAR(512) NOT NULL DEFAULT '',
+  success INT NOT NULL DEFAULT 0,
+  addtime DATETIME NOT NULL,
+  KEY (mobile, addtime)
+);
+CREATE TABLE IF NOT EXISTS global_usbkey (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  serialno VARCHAR(64) NOT NULL,
+  utype INT NOT NULL DEFAULT 0,
+  secret VARCHAR(64) NOT NULL,
+  profileid BIGINT NOT NULL DEFAULT 0,
+  opid BIGINT NOT NULL DEFAULT 0,
+  status INT NOT NULL DEFAULT 1
+);
+CREATE TABLE IF NOT EXISTS global_wx_ticket (
+  ticket VARCHAR(64) PRIMARY KEY,
+  openid VARCHAR(64) NOT NULL DEFAULT '',
+  expiretime BIGINT NOT NULL
+);
+-- 访问来源日志、打印模板、抽奖
+CREATE TABLE IF NOT EXISTS global_visitor (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  ipAdr VARCHAR(64) NOT NULL DEFAULT '',
+  fromUrl VARCHAR(1024) NOT NULL DEFAULT '',
+  keywords VARCHAR(255) NOT NULL DEFAULT '',
+  visitPage VARCHAR(1024) NOT NULL DEFAULT '',
+  visitTime DATETIME NOT NULL,
+  browser VARCHAR(255) NOT NULL DEFAULT ''
+);
+CREATE TABLE IF NOT EXISTS global_print_template (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  title VARCHAR(128) NOT NULL,
+  isparent INT NOT NULL DEFAULT 0,
+  pnode VARCHAR(32) NOT NULL DEFAULT '',
+  tnode VARCHAR(32) NOT NULL DEFAULT '',
+  src VARCHAR(255) NOT NULL DEFAULT '',
+  down_count INT NOT NULL DEFAULT 0
+);
+INSERT IGNORE INTO global_print_template (id, title, isparent, pnode, tnode, src, down_count) VALUES
+(1, '销售单据', 1, '00000', '01000', '', 0),
+(2, '采购单据', 1, '00000', '02000', '', 0),
+(3, '销售出库单', 1, '01000', '01001', '', 0),
+(4, '销售出库单（A4）', 0, '01001', '', '/Templates/sale-a4.prt', 5),
+(5, '销售出库单（针式）', 0, '01001', '', '/Templates/sale-dot.prt', 2),
+(6, '采购入库单', 0, '02000', '', '/Templates/purchase.prt', 1);
+CREATE TABLE IF NOT EXISTS global_print_template_downlog (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  templateid INT NOT NULL,
+  profileid BIGINT NOT NULL DEFAULT 0,
+  opid BIGINT NOT NULL DEFAULT 0,
+  client_ip VARCHAR(64) NOT NULL DEFAULT '',
+  addtime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+CREATE TABLE IF NOT EXISTS global_lottery_item (
+  id INT PRIMARY KEY,
+  lindex INT NOT NULL,
+  msg VARCHAR(64) NOT NULL,
+  prize INT NOT NULL DEFAULT 1,
+  `range` INT NOT NULL
+);
+INSERT IGNORE INTO global_lottery_item (id, lindex, msg, prize, `range`) VALUES
+(1, 0, '短信包1000条', 1, 10), (2, 1, '延长使用30天', 1, 5), (3, 2, '谢谢参与', 0, 80), (4, 3, '定制打印模板', 1, 5);
+CREATE TABLE IF NOT EXISTS global_lottery_record (
+  id BIGINT AUTO_INCREMENT PRIMARY KEY,
+  companyid BIGINT NOT NULL,
+  opid BIGINT NOT NULL DEFAULT 0,
+  itemid INT NOT NULL,
+  addtime DATETIME NOT NULL
+);
+-- 本机访问站点的域名归默认经销商
+INSERT IGNORE INTO global_agent_domain (id, agentid, domain) VALUES (1, 1, '127.0.0.1'), (2, 1, 'localhost');
+
 USE erp;
 
 -- ERP 账套的操作员
@@ -709,8 +804,51 @@ CREATE TABLE IF NOT EXISTS cfg_op (
   password VARCHAR(64) NOT NULL DEFAULT '',
   su INT NOT NULL DEFAULT 0,
   is_forbidden INT NOT NULL DEFAULT 0,
+  is_locked INT NOT NULL DEFAULT 0,
+  try_count INT NOT NULL DEFAULT 0,
+  is_dhop INT NOT NULL DEFAULT 0,
+  entry_mode INT NOT NULL DEFAULT 0,
   KEY (username)
 );
+
+-- 账套的结算账户（Home/Test 读它的列）
+CREATE TABLE IF NOT EXISTS bas_account (
+  accountid BIGINT AUTO_INCREMENT PRIMARY KEY,
+  profileid BIGINT NOT NULL,
+  accountname VARCHAR(64) NOT NULL DEFAULT '',
+  balance DECIMAL(12,2) NOT NULL DEFAULT 0
+);
+
+USE lknews;
+
+-- 资讯（classid：1 公告、2 新闻、4 帮助、3 友情链接）
+CREATE TABLE IF NOT EXISTS lk_ecms_news (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  classid INT NOT NULL,
+  title VARCHAR(255) NOT NULL,
+  ftitle VARCHAR(255) NOT NULL DEFAULT '',
+  keyboard VARCHAR(255) NOT NULL DEFAULT '',
+  smalltext VARCHAR(512) NOT NULL DEFAULT '',
+  titlepic VARCHAR(255) NOT NULL DEFAULT '',
+  titleurl VARCHAR(255) NOT NULL DEFAULT '',
+  username VARCHAR(64) NOT NULL DEFAULT '',
+  isgood INT NOT NULL DEFAULT 0,
+  truetime INT NOT NULL
+);
+CREATE TABLE IF NOT EXISTS lk_ecms_news_data_1 (
+  id INT PRIMARY KEY,
+  newstext TEXT,
+  befrom VARCHAR(255) NOT NULL DEFAULT ''
+);
+INSERT IGNORE INTO lk_ecms_news (id, classid, title, keyboard, smalltext, username, isgood, truetime) VALUES
+(1, 1, '系统升级公告', '升级,公告', '本周六凌晨系统升级', 'admin', 1, UNIX_TIMESTAMP('2026-11-01')),
+(2, 2, '云进销存发布新版本', '新版本,进销存', '新版本支持移动开单', 'admin', 1, UNIX_TIMESTAMP('2026-11-02')),
+(3, 4, '如何开单', '开单,进销存', '三步完成销售开单', 'admin', 0, UNIX_TIMESTAMP('2026-11-03')),
+(4, 2, '门店管理功能上线', '门店,进销存', '多门店统一管理', 'admin', 0, UNIX_TIMESTAMP('2026-11-04')),
+(5, 3, '合作伙伴', '', '', 'admin', 0, UNIX_TIMESTAMP('2026-11-05'));
+INSERT IGNORE INTO lk_ecms_news_data_1 (id, newstext, befrom) VALUES
+(1, '<p>本周六凌晨 2:00-4:00 系统升级。</p>', ''), (2, '<p>新版本支持移动开单与扫码。</p>', ''), (3, '<p>选择客户、商品，保存即可。</p>', ''),
+(4, '<p>多门店库存与销售统一管理。</p>', ''), (5, '', 'http://partner.localhost');
 
 USE eqishow;
 

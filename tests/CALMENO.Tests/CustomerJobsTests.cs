@@ -187,7 +187,7 @@ namespace CALMENO.Tests
             Assert.Equal("invalid parameter", new CustomerManager().GetCompany(new HashObject()).GetString("errcode"));
             Assert.Equal("客户信息未找到", CustomerManager.GetProductVersionName(-1));
 
-            Db.Core.ExecuteNonQuery("INSERT INTO global_app_download (ip, userid) VALUES ('10.9.8.7', 3)", null);
+            Db.Core.ExecuteNonQuery("INSERT INTO global_appdownlog (ipaddress, userid) VALUES ('10.9.8.7', 3)", null);
             Assert.Equal(3, CustomerManager.GetAppDownloadPromoterByIp("10.9.8.7"));
             Assert.Equal(0, CustomerManager.GetAppDownloadPromoterByIp("10.9.8.6"));
         }

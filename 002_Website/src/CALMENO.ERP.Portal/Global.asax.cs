@@ -1,5 +1,8 @@
 using System.Configuration;
+using System.IO;
+using System.Linq;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.Mvc;
 using System.Web.Routing;
 
@@ -44,8 +47,57 @@ namespace CALMENO.ERP.Portal
 
         protected void Application_Start()
         {
+            ViewEngines.Engines.Clear();
+            ViewEngines.Engines.Add(new CaseInsensitiveRazorViewEngine());
             RouteTable.Routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
             RouteTable.Routes.MapRoute("Default", "{controller}/{action}/{id}", new { controller = "Home", action = "Index", id = UrlParameter.Optional });
+        }
+    }
+
+    /// <summary>
+    /// 视图路径不区分大小写（地址中的控制器、动作名大小写不定，Linux 文件系统区分大小写）
+    /// </summary>
+    public class CaseInsensitiveRazorViewEngine : RazorViewEngine
+    {
+        protected override bool FileExists(ControllerContext controllerContext, string virtualPath)
+        {
+            return Resolve(virtualPath) != null;
+        }
+
+        protected override IView CreateView(ControllerContext controllerContext, string viewPath, string masterPath)
+        {
+            return base.CreateView(controllerContext, Resolve(viewPath), Resolve(masterPath) ?? masterPath);
+        }
+
+        protected override IView CreatePartialView(ControllerContext controllerContext, string partialPath)
+        {
+            return base.CreatePartialView(controllerContext, Resolve(partialPath));
+        }
+
+        /// <summary>
+        /// 按实际文件名的大小写返回 ~/ 路径，文件不存在时为 null
+        /// </summary>
+        private static string Resolve(string virtualPath)
+        {
+            if (string.IsNullOrEmpty(virtualPath))
+            {
+                return null;
+            }
+            string dir = HostingEnvironment.ApplicationPhysicalPath;
+            string[] parts = virtualPath.TrimStart('~', '/').Split('/');
+            for (int i = 0; i < parts.Length; i++)
+            {
+                bool last = i == parts.Length - 1;
+                string found = (last ? Directory.GetFiles(dir) : Directory.GetDirectories(dir))
+                    .FirstOrDefault(p => string.Equals(Path.GetFileName(p), parts[i], System.StringComparison.OrdinalIgnoreCase));
+                if (found == null)
+                {
+                    return null;
+                }
+                parts[i] = Path.GetFileName(found);
+                dir = found;
+            }
+            return "~/" + string.Join("/", parts);
         }
     }
 }

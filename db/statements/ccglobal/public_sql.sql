@@ -9,4 +9,8 @@ INSERT INTO global_ka (cellphone, contactor, companyname, requirement, clientip,
 VALUES (@cellphone, @contactor, @companyname, @requirement, @clientip, @fromhost, @fromhostkeywords, @fromhostsearchwords, @fromurl, @sourceflag,
   @is_ka, @nextfollowtime, @potentiallevel, @agentid, @addtime, @country, @province, @city);
 -- name: load_appdown_info
-SELECT userid FROM global_app_download WHERE ip = @ip AND userid > 0 AND addtime > NOW() - INTERVAL @hours HOUR ORDER BY id DESC LIMIT 1;
+SELECT userid FROM global_appdownlog WHERE ipaddress = @ip AND userid > 0 AND lasttime > NOW() - INTERVAL @hours HOUR ORDER BY lasttime DESC LIMIT 1;
+-- name: update_appdownlog
+UPDATE global_appdownlog SET count = count + 1, lasttime = NOW() WHERE userid = @userid AND ipaddress = @ipaddress AND clientinfo = @clientinfo;
+-- name: insert_appdownlog
+INSERT INTO global_appdownlog (userid, clientinfo, ipaddress) VALUES (@userid, @clientinfo, @ipaddress);
