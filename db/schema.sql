@@ -790,6 +790,14 @@ CREATE TABLE IF NOT EXISTS global_lottery_record (
   itemid INT NOT NULL,
   addtime DATETIME NOT NULL
 );
+-- 体验帐套（ProductController.ACCOUNTS）：公司与管理员，密码 123456
+INSERT IGNORE INTO global_company (companyid, companyname, companyrealname, cellphone, agentid, expiredate, customertype, lk_version, productversion, isnewversion) VALUES
+(1, '免费版.通用行业', '体验帐套', '', 1, '2099-12-31', 1, 0, 3, 1), (2, '免费版.服装行业', '体验帐套', '', 1, '2099-12-31', 1, 0, 3, 1),
+(3, '免费版.食品行业', '体验帐套', '', 1, '2099-12-31', 1, 0, 3, 1), (4, '免费版.通讯3C', '体验帐套', '', 1, '2099-12-31', 1, 0, 3, 1),
+(5, '商业版.通用行业', '体验帐套', '', 1, '2099-12-31', 1, 3, 3, 1), (6, '商业版.服装行业', '体验帐套', '', 1, '2099-12-31', 1, 3, 3, 1),
+(7, '商业版.食品行业', '体验帐套', '', 1, '2099-12-31', 1, 3, 3, 1), (8, '商业版.通讯3C', '体验帐套', '', 1, '2099-12-31', 1, 3, 3, 1);
+INSERT IGNORE INTO global_company_shard (companyid, shardid) VALUES (1, 1), (2, 1), (3, 1), (4, 1), (5, 1), (6, 1), (7, 1), (8, 1);
+
 -- 本机访问站点的域名归默认经销商
 INSERT IGNORE INTO global_agent_domain (id, agentid, domain) VALUES (1, 1, '127.0.0.1'), (2, 1, 'localhost');
 
@@ -810,6 +818,9 @@ CREATE TABLE IF NOT EXISTS cfg_op (
   entry_mode INT NOT NULL DEFAULT 0,
   KEY (username)
 );
+INSERT IGNORE INTO cfg_op (opid, profileid, username, password, su) VALUES
+(1, 1, 'mfcsty111', MD5('123456'), 1), (2, 2, 'mfcsfz111', MD5('123456'), 1), (3, 3, 'mfcssp111', MD5('123456'), 1), (4, 4, 'mfcstx111', MD5('123456'), 1),
+(5, 5, 'sycsty111', MD5('123456'), 1), (6, 6, 'sycsfz111', MD5('123456'), 1), (7, 7, 'sycssp111', MD5('123456'), 1), (8, 8, 'sycstx111', MD5('123456'), 1);
 
 -- 账套的结算账户（Home/Test 读它的列）
 CREATE TABLE IF NOT EXISTS bas_account (

@@ -1,7 +1,7 @@
 // 替身程序（stand-in）：在 127.0.0.1 上代替项目调用的外部服务器，按收到的请求作答。
 // /erp：ERP 接口（只服务 ccglobal.global_shard 中的分区；init_profile 在 erp.cfg_op 建立新账套的管理员并返回其 ID；其他方法按提交的内容答成功）
 // /sms：短信网关（保存每条短信，GET /sms?mobile= 读回）
-// /wx：公司的微信服务（粉丝分组等）
+// /wx：公司的微信服务（粉丝分组、场景二维码；方法 scan 模拟微信用户扫描登录二维码），/wx/oathen/CreateWxQRCode 生成扫码登录票据
 // /zentao：禅道接口（每个提交的需求得到一个新的禅道编号 Zid）
 using System;
 using System.Collections.Concurrent;
@@ -52,6 +52,9 @@ namespace StandIns
                         break;
                     case "sms":
                         answer = Sms(ctx.Request.HttpMethod == "POST" ? HttpUtility.ParseQueryString(body) : ctx.Request.QueryString, ctx.Request.HttpMethod == "POST");
+                        break;
+                    case "wx/oathen/CreateWxQRCode":
+                        answer = CreateWxQRCode();
                         break;
                     case "wx":
                         answer = Weixin(JObject.Parse(body));
@@ -113,6 +116,16 @@ namespace StandIns
             return new JObject { ["success"] = true, ["message"] = "", ["data"] = result };
         }
 
+        /// <summary>
+        /// 扫码登录的二维码：票据 5 分钟有效，扫描前 openid 为空
+        /// </summary>
+        private static JObject CreateWxQRCode()
+        {
+            string ticket = Guid.NewGuid().ToString("N");
+            Exec("INSERT INTO ccglobal.global_wx_ticket (ticket, openid, expiretime) VALUES (@m, '', @p);", DateTime.Now.AddMinutes(5).Ticks, null, ticket, null);
+            return new JObject { ["success"] = true, ["ticket"] = ticket, ["qrcodeurl"] = "http://127.0.0.1/qr/login/" + ticket };
+        }
+
         private static long Exec(string sql, long profileid, string username, string mobile, string password)
         {
             using (MySqlConnection conn = new MySqlConnection(erpDb))
@@ -123,7 +136,7 @@ namespace StandIns
                 cmd.Parameters.AddWithValue("@u", username);
                 cmd.Parameters.AddWithValue("@m", mobile);
                 cmd.Parameters.AddWithValue("@w", password);
-                return Convert.ToInt64(cmd.ExecuteScalar() ?? 0L);
+                return sql.StartsWith("UPDATE") ? cmd.ExecuteNonQuery() : Convert.ToInt64(cmd.ExecuteScalar() ?? 0L);
             }
         }
 
@@ -160,6 +173,12 @@ namespace StandIns
         {
             switch ((string)request["method"])
             {
+                case "create_qrcode":
+                    return new JObject { ["success"] = true, ["qrcodeurl"] = "http://127.0.0.1/qr/" + request["type"] + "/" + request["sceneid"] };
+                case "scan":
+                    //模拟微信用户扫描登录二维码
+                    bool scanned = Exec("UPDATE ccglobal.global_wx_ticket SET openid = @u WHERE ticket = @m;", 0, (string)request["openid"], (string)request["ticket"], null) > 0;
+                    return new JObject { ["success"] = scanned };
                 case "change_user_group":
                     return new JObject { ["success"] = !string.IsNullOrEmpty((string)request["openid"]), ["openid"] = request["openid"], ["group"] = request["type"] };
                 default:

@@ -19,6 +19,7 @@ namespace CALMENO.Tests
         public Site()
         {
             client = new HttpClient(new HttpClientHandler { CookieContainer = Cookies, AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(90) };
+            client.DefaultRequestHeaders.UserAgent.ParseAdd("Mozilla/5.0 (X11; Linux x86_64) CALMENO.Tests");
         }
 
         public HttpResponseMessage Get(string path, string referer = null)
@@ -44,6 +45,11 @@ namespace CALMENO.Tests
         }
 
         public string PostText(string path, string form, bool ajax = false) => Post(path, form, ajax).Content.ReadAsStringAsync().Result;
+
+        /// <summary>
+        /// 跳转地址的路径与查询（去掉本站的协议和主机）
+        /// </summary>
+        public static string Location(HttpResponseMessage res) => res.Headers.Location == null ? null : res.Headers.Location.OriginalString.Replace(Root, "");
 
         public string Cookie(string name) => Cookies.GetCookies(new Uri(Root))[name]?.Value;
     }

@@ -208,6 +208,7 @@ namespace CALMENO.Framework
             }
             User user = new User(op, company);
             user.SignIn();
+            GetTokenInfo(user.CurrentProfileid, user.OpID, LoginPlatform.web);
             return user;
         }
 
