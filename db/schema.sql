@@ -433,7 +433,7 @@ CREATE TABLE IF NOT EXISTS product_info (
   for_set_agent INT NOT NULL DEFAULT 0,
   visible_type INT NOT NULL DEFAULT 7,
   orderindex INT NOT NULL DEFAULT 0,
-  img VARCHAR(255) NOT NULL DEFAULT '',
+  img MEDIUMBLOB NULL,
   buy_back_url VARCHAR(128) NOT NULL DEFAULT '', buy_back_url_type INT NOT NULL DEFAULT 0,
   renew_back_url VARCHAR(128) NOT NULL DEFAULT '', renew_back_url_type INT NOT NULL DEFAULT 0,
   upgrade_back_url VARCHAR(128) NOT NULL DEFAULT '', upgrade_back_url_type INT NOT NULL DEFAULT 0,
@@ -456,12 +456,12 @@ INSERT IGNORE INTO product_type (typeid, type_name, flag, upgrade_url, orderinde
 (5, '短信语音', 1, '', 5);
 INSERT IGNORE INTO product_info (productid, typeid, product_name, product_flag, scale_name, scale_unit, deal_type, toformal, orderindex, img,
   buy_back_url, renew_back_url, upgrade_back_url, balance_url) VALUES
-(1, 1, '进销存标准版', 2, '用户数', '个', 3, 1, 1, 'Images/product/erp.png', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', ''),
-(2, 1, '进销存增强版', 3, '用户数', '个', 3, 1, 2, '', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', ''),
-(3, 2, 'B2B商城基础版', 10, '用户数', '个', 3, 0, 3, '', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2bBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2bBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2bBuy', ''),
-(4, 3, 'B2C商城基础版', 20, '用户数', '个', 3, 0, 4, '', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2cBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2cBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2cBuy', ''),
-(5, 4, '高级报表服务', 101, '次数', '次', 1, 0, 5, '', 'CALMENO.InnerBLL.BLL.Product.CallBack.AdvancedServiceBuy', '', '', 'CALMENO.InnerBLL.BLL.Product.CallBack.AdvancedServiceBuy'),
-(6, 5, '短信包', 1, '条数', '条', 1, 0, 6, '', 'CALMENO.InnerBLL.BLL.Product.CallBack.YuntongxunCharge', '', '', 'CALMENO.InnerBLL.BLL.Product.CallBack.YuntongxunBalance');
+(1, 1, '进销存标准版', 2, '用户数', '个', 3, 1, 1, 0xffd8ffe000104a46494600010100000100010000ffdb004300080606070605080707070909080a0c140d0c0b0b0c1912130f141d1a1f1e1d1a1c1c20242e2720222c231c1c2837292c30313434341f27393d38323c2e333432ffdb0043010909090c0b0c180d0d1832211c213232323232323232323232323232323232323232323232323232323232323232323232323232323232323232323232323232ffc00011080028007803012200021101031101ffc4001f0000010501010101010100000000000000000102030405060708090a0bffc400b5100002010303020403050504040000017d01020300041105122131410613516107227114328191a1082342b1c11552d1f02433627282090a161718191a25262728292a3435363738393a434445464748494a535455565758595a636465666768696a737475767778797a838485868788898a92939495969798999aa2a3a4a5a6a7a8a9aab2b3b4b5b6b7b8b9bac2c3c4c5c6c7c8c9cad2d3d4d5d6d7d8d9dae1e2e3e4e5e6e7e8e9eaf1f2f3f4f5f6f7f8f9faffc4001f0100030101010101010101010000000000000102030405060708090a0bffc400b51100020102040403040705040400010277000102031104052131061241510761711322328108144291a1b1c109233352f0156272d10a162434e125f11718191a262728292a35363738393a434445464748494a535455565758595a636465666768696a737475767778797a82838485868788898a92939495969798999aa2a3a4a5a6a7a8a9aab2b3b4b5b6b7b8b9bac2c3c4c5c6c7c8c9cad2d3d4d5d6d7d8d9dae2e3e4e5e6e7e8e9eaf2f3f4f5f6f7f8f9faffda000c03010002110311003f00f7fa28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2800a28a2803fffd9, 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', ''),
+(2, 1, '进销存增强版', 3, '用户数', '个', 3, 1, 2, NULL, 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.ErpBuy', ''),
+(3, 2, 'B2B商城基础版', 10, '用户数', '个', 3, 0, 3, NULL, 'CALMENO.InnerBLL.BLL.Product.CallBack.B2bBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2bBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2bBuy', ''),
+(4, 3, 'B2C商城基础版', 20, '用户数', '个', 3, 0, 4, NULL, 'CALMENO.InnerBLL.BLL.Product.CallBack.B2cBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2cBuy', 'CALMENO.InnerBLL.BLL.Product.CallBack.B2cBuy', ''),
+(5, 4, '高级报表服务', 101, '次数', '次', 1, 0, 5, NULL, 'CALMENO.InnerBLL.BLL.Product.CallBack.AdvancedServiceBuy', '', '', 'CALMENO.InnerBLL.BLL.Product.CallBack.AdvancedServiceBuy'),
+(6, 5, '短信包', 1, '条数', '条', 1, 0, 6, NULL, 'CALMENO.InnerBLL.BLL.Product.CallBack.YuntongxunCharge', '', '', 'CALMENO.InnerBLL.BLL.Product.CallBack.YuntongxunBalance');
 INSERT IGNORE INTO product_price (priceid, productid, scale, years, price, agent_discount) VALUES
 (101, 1, 1, 1, 600, 0), (102, 1, 5, 1, 3000, 0), (103, 1, 5, 2, 6000, 0), (104, 1, 5, 3, 9000, 0), (105, 1, 10, 1, 6000, 0),
 (201, 2, 1, 1, 800, 0), (202, 2, 5, 1, 4000, 0), (203, 2, 10, 1, 8000, 0),

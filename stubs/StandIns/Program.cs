@@ -2,6 +2,7 @@
 // /erp：ERP 接口（只服务 ccglobal.global_shard 中的分区；init_profile 在 erp.cfg_op 建立新账套的管理员并返回其 ID；其他方法按提交的内容答成功）
 // /sms：短信网关（保存每条短信，GET /sms?mobile= 读回）
 // /wx：公司的微信服务（粉丝分组、场景二维码；方法 scan 模拟微信用户扫描登录二维码），/wx/oathen/CreateWxQRCode 生成扫码登录票据
+// /wxpay：微信支付下单（答未支付，给出二维码地址）
 // /zentao：禅道接口（每个提交的需求得到一个新的禅道编号 Zid）
 using System;
 using System.Collections.Concurrent;
@@ -58,6 +59,9 @@ namespace StandIns
                         break;
                     case "wx":
                         answer = Weixin(JObject.Parse(body));
+                        break;
+                    case "wxpay":
+                        answer = WxPay(ctx.Request.QueryString);
                         break;
                     case "zentao":
                         answer = ZenTao(JObject.Parse(body));
@@ -184,6 +188,18 @@ namespace StandIns
                 default:
                     return new JObject { ["success"] = false, ["message"] = "未知方法" };
             }
+        }
+
+        /// <summary>
+        /// 微信支付下单：只给出付款二维码的地址，订单保持未支付（付款只能由签名正确的通知完成）
+        /// </summary>
+        private static JObject WxPay(System.Collections.Specialized.NameValueCollection q)
+        {
+            if (string.IsNullOrEmpty(q["tradeno"]) || string.IsNullOrEmpty(q["sign"]) || string.IsNullOrEmpty(q["notifyurl"]))
+            {
+                return new JObject { ["return_code"] = "FAIL", ["return_msg"] = "缺少参数" };
+            }
+            return new JObject { ["return_code"] = "SUCCESS", ["trade_state"] = "NOTPAY", ["code_url"] = "weixin://wxpay/bizpayurl?pr=" + q["tradeno"] };
         }
 
         /// <summary>

@@ -161,7 +161,8 @@ namespace CALMENO.Tests
             Assert.Equal(4, pm.LoadProductByFlagForCustomer(ServiceType.BaseService, true).Count);
             Assert.Equal(5, pm.LoadPriceByProduct(1, VisibleType.ALL).Count);
             Assert.Equal("进销存标准版", pm.LoadOnePriceDetail(103).GetString("product_name"));
-            Assert.Equal("Images/product/erp.png", pm.LoadImgByProduct(1).GetString("img"));
+            Assert.Equal(0xFF, ((byte[])pm.LoadImgByProduct(1)["img"])[0]);
+            Assert.Null(pm.LoadImgByProduct(2)["img"]);
             Assert.Equal(600m, pm.LoadOneProduct(101, 2).GetDecimal("price"));
             Assert.Equal("B2B商城", pm.LoadOneProduct(2, 0).GetString("type_name"));
             Assert.Equal(new long[] { 101, 601 }, pm.LoadPriceByIds("101, '601', x;drop").Select(p => p.GetLong("priceid")));

@@ -18,7 +18,7 @@ namespace CALMENO.Framework
         private readonly SingleDALBaseMysql orderDal = new SingleDALBaseMysql("ccglobal", "global_companyorder");
 
         /// <summary>
-        /// 订单：{ header（订单）, list（明细） }，不存在时为 null
+        /// 订单：{ header（订单，升级订单带 newprice、oldprice）, body（明细；升级订单中新价格 flag 为 1，原价格 flag 为 0） }，不存在时为 null
         /// </summary>
         public HashObject GetOneOrder(long orderid)
         {
@@ -27,10 +27,18 @@ namespace CALMENO.Framework
             {
                 return null;
             }
-            HashObjectList list = User.Core.GetDataList(@"SELECT d.*, i.product_name, i.scale_name, i.scale_unit, p.price FROM global_companyorder_detail d
-                INNER JOIN product_info i ON d.product_id = i.productid INNER JOIN product_price p ON d.priceid = p.priceid WHERE d.orderid = @orderid ORDER BY d.orderdetailid;",
-                HashObject.CreateWith("orderid", orderid));
-            return HashObject.CreateWith("header", header).With("list", list);
+            HashObjectList body = User.Core.GetDataList(@"SELECT d.orderdetailid, d.priceid, d.product_id, d.scale, d.years, d.qty, d.totalmoney, i.product_name, i.scale_name, p.price, IF(d.oldpriceid > 0, 1, 0) AS flag
+                FROM global_companyorder_detail d INNER JOIN product_info i ON d.product_id = i.productid INNER JOIN product_price p ON d.priceid = p.priceid WHERE d.orderid = @orderid
+                UNION ALL
+                SELECT d.orderdetailid, d.oldpriceid, p.productid, p.scale, p.years, d.qty, 0, i.product_name, i.scale_name, p.price, 0
+                FROM global_companyorder_detail d INNER JOIN product_price p ON d.oldpriceid = p.priceid INNER JOIN product_info i ON p.productid = i.productid WHERE d.orderid = @orderid
+                ORDER BY orderdetailid, flag DESC;", HashObject.CreateWith("orderid", orderid));
+            if (header.GetInt("ordertype") == 3)
+            {
+                header["newprice"] = body.Where(d => d.GetInt("flag") == 1).Sum(d => d.GetDecimal("price"));
+                header["oldprice"] = body.Where(d => d.GetInt("flag") == 0).Sum(d => d.GetDecimal("price"));
+            }
+            return HashObject.CreateWith("header", header).With("body", body);
         }
 
         /// <summary>
