@@ -38,12 +38,6 @@ namespace CALMENO.Framework
             return global.GetOrAdd(key.ToString(), k => loader());
         }
 
-        public static void RemoveGlobalCache(GlobalCacheKey key)
-        {
-            object o;
-            global.TryRemove(key.ToString(), out o);
-        }
-
         private static IDictionary RequestItems
         {
             get

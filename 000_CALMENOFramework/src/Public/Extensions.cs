@@ -90,17 +90,6 @@ namespace CALMENO.Public
             return int.TryParse(s, out i) ? i : 0;
         }
 
-        public static int ToInt(this object o)
-        {
-            return o == null ? 0 : o.ToString().ToInt();
-        }
-
-        public static decimal ToDecimal(this object o)
-        {
-            decimal d;
-            return o != null && decimal.TryParse(o.ToString(), out d) ? d : 0m;
-        }
-
         public static int _Int(this System.Enum e)
         {
             return Convert.ToInt32(e);
