@@ -36,6 +36,16 @@ namespace CALMENO.Tests
 
         private static HashObject Order(long orderid) => Db.Core.GetData("SELECT * FROM global_companyorder WHERE orderid = @o", HashObject.CreateWith("o", orderid));
 
+        private static string Root()
+        {
+            var dir = new System.IO.DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!System.IO.Directory.Exists(System.IO.Path.Combine(dir.FullName, "002_Website")))
+            {
+                dir = dir.Parent;
+            }
+            return dir.FullName;
+        }
+
         private static string Md5(string s) => CALMENO.Public.Crypt.MD5Hex(s, Encoding.UTF8);
 
         private static string SortedJoin(IDictionary<string, string> p) => string.Join("&", p.Where(x => x.Key != "sign" && x.Key != "sign_type").OrderBy(x => x.Key, StringComparer.Ordinal).Select(x => x.Key + "=" + x.Value));
@@ -64,6 +74,7 @@ namespace CALMENO.Tests
             Assert.Contains("\"type_name\":\"ERP进销存\"", site.PostText("/service/loadbuyproduct", ""));
             Assert.Equal("/product/payscheme", Site.Location(site.Get("/service/buy")));
             Assert.Equal(0xFF, site.Get("/service/showimg/1").Content.ReadAsByteArrayAsync().Result[0]);
+            Assert.Equal(System.IO.File.ReadAllBytes(System.IO.Path.Combine(Root(), "002_Website/src/CALMENO.ERP.Portal/Images/LOGO.jpg")), site.Get("/service/showimg/2").Content.ReadAsByteArrayAsync().Result);
 
             //未登录按公司下单，记在管理员名下；参数缺失
             long orderid = SubmitOnSite(1, 1, 601);

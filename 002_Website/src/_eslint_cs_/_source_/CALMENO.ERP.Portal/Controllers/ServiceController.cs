@@ -300,11 +300,11 @@ namespace CALMENO.ERP.Portal.Controllers
                     byte[] img = (byte[])data["img", true];
                     return File(img, "image/jpeg");
                 }
-                return File("/Images/LOGO.jpg", "image/jpeg");
+                return File(Server.MapPath("~/Images/LOGO.jpg"), "image/jpeg");
             }
             else
             {
-                return File("/Images/LOGO.jpg", "image/jpeg");
+                return File(Server.MapPath("~/Images/LOGO.jpg"), "image/jpeg");
             }
         }
         #endregion
