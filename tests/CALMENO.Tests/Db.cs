@@ -27,6 +27,20 @@ namespace CALMENO.Tests
             return Convert.ToInt64(db.ExecuteScalar(sql + "; SELECT LAST_INSERT_ID();", param ?? new HashObject()));
         }
 
+        private static string lastOrderSecond = "";
+
+        /// <summary>
+        /// 订单号由下单时刻（秒）加时钟尾数组成，同一秒内的两单可能重号：每次下单前等到新的一秒
+        /// </summary>
+        public static void NewOrderSecond()
+        {
+            while (DateTime.Now.ToString("yyyyMMddHHmmss") == lastOrderSecond)
+            {
+                System.Threading.Thread.Sleep(50);
+            }
+            lastOrderSecond = DateTime.Now.ToString("yyyyMMddHHmmss");
+        }
+
         public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
 
         public static long NewCompany() => Core.Insert("INSERT INTO global_company (companyname, companyrealname) VALUES (@n, @n)", HashObject.CreateWith("n", Unique("c")));

@@ -31,6 +31,7 @@ namespace CALMENO.Tests
         {
             HashObject data = HashObject.CreateWith("order", HashObject.CreateWith("companyid", cid).With("optype", (int)OrderOpType.Customer).With("ordertype", (int)type).With("opname", "客户"))
                 .With("detailList", new HashObjectList(details)).With("priceids", string.Join(",", details.Select(d => d.GetLong("priceid"))));
+            Db.NewOrderSecond();
             return new OrderManager().SubmitOrder(data).GetLong("orderid");
         }
 

@@ -29,6 +29,7 @@ namespace CALMENO.Tests
         private long SubmitOnSite(long cid, int type, params long[] priceids)
         {
             string list = "[" + string.Join(",", priceids.Select(p => "{\"priceid\":" + p + ",\"qty\":1}")) + "]";
+            Db.NewOrderSecond();
             HashObject ret = site.PostText("/service/submitorder", "companyid=" + cid + "&type=" + type + "&list=" + Uri.EscapeDataString(list)).ToDictionary();
             Assert.True(ret.GetValue("success", false), ret.GetString("message"));
             return long.Parse(ret.GetString("message").Split('=')[1]);
