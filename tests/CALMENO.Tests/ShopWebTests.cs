@@ -116,7 +116,7 @@ namespace CALMENO.Tests
 
             Assert.Equal("{\"success\":true}", site.PostText("/order/cancle", "orderid=" + orderid));
             Assert.Equal(9, Order(orderid).GetInt("status"));
-            Assert.Equal("{\"success\":false}", site.PostText("/order/cancle", "orderid=1"));
+            Assert.Equal("{\"success\":false}", site.PostText("/order/cancle", "orderid=-1"));
 
             //非管理员
             Db.Erp.ExecuteNonQuery("INSERT INTO cfg_op (profileid, username, password, su) VALUES (@p, @u, MD5('op1'), 0)", HashObject.CreateWith("p", cid).With("u", "op" + mobile));
