@@ -72,7 +72,10 @@ namespace CALMENO.Tests
             Assert.Equal("/product/payscheme?companyid=1", Site.Location(site.Post("/buy/companysure", "telephone=" + SeedAdminMobile() + "&buyType=0")));
             Assert.Equal("/buy/CompanySure?type=1", Site.Location(site.Get("/service/buyvalueadd")));
             Assert.Contains("短信包", site.Text("/service/buyvalueadd?companyid=1"));
-            Assert.Contains("\"type_name\":\"ERP进销存\"", site.PostText("/service/loadbuyproduct", ""));
+            //购买方案页列出的基础产品及其价格
+            HashObject erp = site.PostText("/service/loadbuyproduct", "").ToDictionary().GetValue<HashObjectList>("list", null)[0];
+            Assert.Equal("ERP进销存", erp.GetString("type_name"));
+            long fiveUsersOneYear = erp.GetValue<HashObjectList>("productList", null)[0].GetValue<HashObjectList>("scaleList", null)[1].GetValue<HashObjectList>("periodList", null)[0].GetLong("priceid");
             Assert.Equal("/product/payscheme", Site.Location(site.Get("/service/buy")));
             Assert.Equal(0xFF, site.Get("/service/showimg/1").Content.ReadAsByteArrayAsync().Result[0]);
             Assert.Equal(System.IO.File.ReadAllBytes(System.IO.Path.Combine(Root(), "002_Website/src/CALMENO.ERP.Portal/Images/LOGO.jpg")), site.Get("/service/showimg/2").Content.ReadAsByteArrayAsync().Result);
@@ -85,7 +88,7 @@ namespace CALMENO.Tests
 
             long cid = LoggedOnCustomer(out _);
             Assert.Contains("短信包", site.Text("/service/buyvalueadd"));
-            long newbuy = SubmitOnSite(cid, 0, 102);
+            long newbuy = SubmitOnSite(cid, 0, fiveUsersOneYear);
             Assert.Equal(3000m, Order(newbuy).GetDecimal("customermoney"));
             Assert.Contains("您已经是正式客户", "" + RefusedSecondBuy(cid));
         }
@@ -186,9 +189,10 @@ namespace CALMENO.Tests
             Assert.Contains("\"success\":true", site.PostText("/order/getweixinpayresult", "orderid=" + wxOrder));
             Assert.Contains("支付成功", site.Text("/order/weixinpaysuccess"));
 
-            //银行转账：待确认
+            //银行转账：待确认，转到订单中心
             long bank = SubmitOnSite(cid, 1, 501);
-            site.Post("/order/buysuccess", "order=" + bank + "&selectPayType=3&bank=" + Uri.EscapeDataString("工商银行"));
+            string index = Site.Location(site.Post("/order/buysuccess", "order=" + bank + "&selectPayType=3&bank=" + Uri.EscapeDataString("工商银行")));
+            Assert.Contains("<td class=\"status\">支付待确认</td>", site.Text(Site.Location(site.Get(index))));
             Assert.Equal(2, Order(bank).GetInt("status"));
             Assert.Contains("订单当前状态不能支付", site.PostText("/order/buysuccess", "order=" + alipayOrder + "&selectPayType=2"));
         }

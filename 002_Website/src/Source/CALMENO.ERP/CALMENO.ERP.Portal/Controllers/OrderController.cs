@@ -28,6 +28,11 @@ namespace CALMENO.ERP.Portal.Controllers
     {
         //
         // GET: /Order/
+        public ActionResult Index()
+        {
+            return RedirectToAction("OrderCenter", "Service");
+        }
+
         [Authorization]
         public ActionResult Cancle(long orderid)
         {
