@@ -3,5 +3,4 @@
 run="$(cd "$(dirname "$0")" && pwd)/../.run"
 [ -f "$run/nginx/nginx.pid" ] && kill "$(cat "$run/nginx/nginx.pid")" 2>/dev/null
 [ -f "$run/fastcgi.pid" ] && kill "$(cat "$run/fastcgi.pid")" 2>/dev/null
-pkill -f 'fastcgi-mono-server4.exe' 2>/dev/null
 true

@@ -187,6 +187,9 @@ CREATE TABLE IF NOT EXISTS global_agent_apply (
 );
 INSERT IGNORE INTO global_agent (agentid, agentname, agentrealname, phone, percent) VALUES
 (1, 'default', '默认经销商', '400-000-0000', 1);
+-- 代理商 0：厂商自己（AgentInfo 找不到代理商时的归属）
+SET SESSION sql_mode = CONCAT(@@SESSION.sql_mode, ',NO_AUTO_VALUE_ON_ZERO');
+INSERT IGNORE INTO global_agent (agentid, agentname, agentrealname) VALUES (0, 'vendor', 'Fabrikam');
 
 -- 客户公司
 CREATE TABLE IF NOT EXISTS global_company (
@@ -264,6 +267,7 @@ CREATE TABLE IF NOT EXISTS global_company (
   b2c_usercount INT NOT NULL DEFAULT 0,
   b2c_version INT NOT NULL DEFAULT 0,
   b2c_customertype INT NOT NULL DEFAULT 1,
+  b2c_opcount INT NOT NULL DEFAULT 0,
   b2c_expiredate DATETIME NULL,
   stars INT NOT NULL DEFAULT 0,
   is_stop INT NOT NULL DEFAULT 0,

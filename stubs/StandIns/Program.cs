@@ -1,5 +1,5 @@
 // 替身程序（stand-in）：在 127.0.0.1 上代替项目调用的外部服务器，按收到的请求作答。
-// /erp：ERP 接口（只服务 ccglobal.global_shard 中的分区；init_profile 在 erp.cfg_op 建立新账套的管理员并返回其 ID；其他方法按提交的内容答成功）
+// /erp：ERP 接口（只服务 ccglobal.global_shard 中的分区；init_profile 在 erp.cfg_op 建立新账套的管理员并返回其 ID；其他方法按提交的内容答成功；应答带回提交的 companyid）
 // /sms：短信网关（保存每条短信，GET /sms?mobile= 读回）
 // /wx：公司的微信服务（粉丝分组、场景二维码；方法 scan 模拟微信用户扫描登录二维码），/wx/oathen/CreateWxQRCode 生成扫码登录票据
 // /wxpay：微信支付下单（答未支付，给出二维码地址）
@@ -117,7 +117,7 @@ namespace StandIns
             {
                 Exec("DELETE FROM cfg_op WHERE profileid = @p;", profileid, null, null, null);
             }
-            return new JObject { ["success"] = true, ["message"] = "", ["data"] = result };
+            return new JObject { ["success"] = true, ["message"] = "", ["companyid"] = data["companyid"], ["data"] = result };
         }
 
         /// <summary>

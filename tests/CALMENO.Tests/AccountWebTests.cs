@@ -59,7 +59,8 @@ namespace CALMENO.Tests
             Assert.Contains("手机号码格式错误", site.PostText("/account/sendmessage", "mobile=123&type=register&piccode=" + PicCode()));
             string code = SendSms(mobile, "register");
             Assert.Contains("您的注册验证码是" + code, CustomerJobsTests.SmsSentTo(mobile));
-            Assert.Contains("短信发送太频繁", site.PostText("/account/sendmessage", "mobile=" + mobile + "&type=customizedapply&piccode="));
+            //一分钟内再按发送：不发新短信，已收到的验证码仍然有效
+            Assert.Contains("短信发送太频繁", site.PostText("/account/sendmessage", "mobile=" + mobile + "&type=register&piccode=" + PicCode()));
             Assert.Contains("\"success\":false,\"msg\":\"短信验证码错误\"", site.PostText("/account/validatemsgcode", "mobile=" + mobile + "&code=000000&type=register"));
             Assert.Contains("\"success\":true", site.PostText("/account/validatemsgcode", "mobile=" + mobile + "&code=" + code + "&type=register"));
             Assert.Contains("该手机号未绑定任何账号", site.PostText("/account/sendmessage", "mobile=" + mobile + "&type=resetpwd&piccode=" + PicCode()));
@@ -173,8 +174,12 @@ namespace CALMENO.Tests
             WxUtil.CallService(HashObject.CreateWith("method", "scan").With("ticket", tick).With("openid", openid));
             Assert.Contains("未绑定微信账号", site.PostText("/account/checkwxlogin", "tick=" + tick));
             CALMENO.Framework.UserLogin.BindUser(openid, 1, 1, "wxerp", "", 0, 0, 0);
+            //两人同时扫码：一人登录后，另一人的票据仍在，也能登录
+            Site second = new Site();
+            string tick2 = second.Text("/account/createwxqrcode").ToDictionary().GetString("ticket");
+            WxUtil.CallService(HashObject.CreateWith("method", "scan").With("ticket", tick2).With("openid", openid));
             Assert.Contains("\"success\":true", site.PostText("/account/checkwxlogin", "tick=" + tick));
-            Assert.Contains("\"code\":1", site.PostText("/account/checkwxlogin", "tick=" + tick));
+            Assert.Contains("\"success\":true", second.PostText("/account/checkwxlogin", "tick=" + tick2));
             Assert.Equal("/info.html", Site.Location(site.Get("/account/logon")));
 
             string expired = site.Text("/account/createwxqrcode").ToDictionary().GetString("ticket");

@@ -49,7 +49,7 @@ namespace CALMENO.Tests
 
         private static string Md5(string s) => CALMENO.Public.Crypt.MD5Hex(s, Encoding.UTF8);
 
-        private static string SortedJoin(IDictionary<string, string> p) => string.Join("&", p.Where(x => x.Key != "sign" && x.Key != "sign_type").OrderBy(x => x.Key, StringComparer.Ordinal).Select(x => x.Key + "=" + x.Value));
+        private static string SortedJoin(IDictionary<string, string> p, bool withSignType = false) => string.Join("&", p.Where(x => x.Key != "sign" && (withSignType || x.Key != "sign_type")).OrderBy(x => x.Key, StringComparer.Ordinal).Select(x => x.Key + "=" + x.Value));
 
         private static string Query(IDictionary<string, string> p) => string.Join("&", p.Select(x => x.Key + "=" + Uri.EscapeDataString(x.Value)));
 
@@ -164,11 +164,11 @@ namespace CALMENO.Tests
             site.PostText("/order/alipaynotify", Query(close));
             Assert.Equal(11, Order(closed).GetInt("status"));
 
-            //财付通
+            //财付通：sign_type 也算入签名
             long tenOrder = SubmitOnSite(cid, 1, 601);
             Assert.StartsWith("https://gw.tenpay.com/gateway/pay.htm?", Site.Location(site.Post("/order/buysuccess", "order=" + tenOrder + "&selectPayType=1")));
-            var ten = new SortedDictionary<string, string> { { "retcode", "0" }, { "trade_mode", "1" }, { "trade_state", "0" }, { "out_trade_no", tenOrder.ToString() }, { "total_fee", "10000" } };
-            ten["sign"] = Md5(SortedJoin(ten) + "&key=tenpaytestkey").ToUpperInvariant();
+            var ten = new SortedDictionary<string, string> { { "retcode", "0" }, { "trade_mode", "1" }, { "trade_state", "0" }, { "out_trade_no", tenOrder.ToString() }, { "total_fee", "10000" }, { "sign_type", "MD5" } };
+            ten["sign"] = Md5(SortedJoin(ten, true) + "&key=tenpaytestkey").ToUpperInvariant();
             Assert.Contains("支付成功!", site.Text("/order/tenpayreturn?" + Query(ten)));
             site.Text("/order/tenpaynotify?" + Query(ten));
             Assert.Equal(10, Order(tenOrder).GetInt("status"));

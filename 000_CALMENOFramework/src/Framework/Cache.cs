@@ -20,7 +20,10 @@ namespace CALMENO.Framework
     {
         ErpData,
         HasRegisterSuccess,
-        OrderExcuteFail
+        /// <summary>
+        /// 订单执行失败时回滚用的 ERP 应答：即 ErpBuy 存下的 ErpData
+        /// </summary>
+        OrderExcuteFail = ErpData
     }
 
     /// <summary>

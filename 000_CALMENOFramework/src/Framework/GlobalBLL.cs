@@ -33,13 +33,17 @@ namespace CALMENO.Framework
         public const int VCodeMinutes = 30;
 
         /// <summary>
-        /// 生成新的验证码（旧的作废）
+        /// 验证码：该号码该用途还有有效的就给出它（用户已收到的不作废），否则生成新的
         /// </summary>
         public static string CreateVCode(VCodeType type, string mobile)
         {
-            string code = new Random(Guid.NewGuid().GetHashCode()).Next(100000, 1000000).ToString();
-            User.Core.ExecuteNonQuery(@"UPDATE global_vcode SET expiretime = NOW() WHERE codetype = @type AND mobile = @mobile AND expiretime > NOW();
-                INSERT INTO global_vcode (codetype, mobile, code, addtime, expiretime) VALUES (@type, @mobile, @code, NOW(), NOW() + INTERVAL @minutes MINUTE);",
+            string code = GetVCode(type, mobile);
+            if (code != null)
+            {
+                return code;
+            }
+            code = new Random(Guid.NewGuid().GetHashCode()).Next(100000, 1000000).ToString();
+            User.Core.ExecuteNonQuery(@"INSERT INTO global_vcode (codetype, mobile, code, addtime, expiretime) VALUES (@type, @mobile, @code, NOW(), NOW() + INTERVAL @minutes MINUTE);",
                 HashObject.CreateWith("type", type).With("mobile", mobile).With("code", code).With("minutes", VCodeMinutes));
             return code;
         }

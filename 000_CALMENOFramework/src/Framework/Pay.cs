@@ -90,13 +90,13 @@ namespace CALMENO.Framework
     }
 
     /// <summary>
-    /// 参数签名：按键名排序拼成 k=v&amp;...，MD5
+    /// 参数签名：按键名排序拼成 k=v&amp;...，MD5；不含空值与 sign，sign_type 只有财付通算入
     /// </summary>
     internal static class PaySign
     {
-        public static string Join(IEnumerable<KeyValuePair<string, string>> items)
+        public static string Join(IEnumerable<KeyValuePair<string, string>> items, bool withSignType = false)
         {
-            return string.Join("&", items.Where(p => !string.IsNullOrEmpty(p.Value) && p.Key != "sign" && p.Key != "sign_type")
+            return string.Join("&", items.Where(p => !string.IsNullOrEmpty(p.Value) && p.Key != "sign" && (withSignType || p.Key != "sign_type"))
                 .OrderBy(p => p.Key, StringComparer.Ordinal).Select(p => p.Key + "=" + p.Value));
         }
 
@@ -153,7 +153,7 @@ namespace CALMENO.Framework
 
         internal static string Sign(IEnumerable<KeyValuePair<string, string>> p, string key)
         {
-            return Crypt.MD5Hex(PaySign.Join(p) + "&key=" + key, Encoding.UTF8).ToUpperInvariant();
+            return Crypt.MD5Hex(PaySign.Join(p, true) + "&key=" + key, Encoding.UTF8).ToUpperInvariant();
         }
     }
 

@@ -298,11 +298,11 @@ namespace CALMENO.Framework
         }
 
         /// <summary>
-        /// 清除已扫描登录或已过期的票据
+        /// 清除已过期的票据（同时扫码的其他用户的票据保留）
         /// </summary>
         public static void CleanWxTickt()
         {
-            User.Core.ExecuteNonQuery("DELETE FROM global_wx_ticket WHERE openid <> '' OR expiretime <= @now;", HashObject.CreateWith("now", DateTime.Now.Ticks));
+            User.Core.ExecuteNonQuery("DELETE FROM global_wx_ticket WHERE expiretime <= @now;", HashObject.CreateWith("now", DateTime.Now.Ticks));
         }
 
         /// <summary>

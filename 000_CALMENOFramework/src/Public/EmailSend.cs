@@ -1,10 +1,12 @@
 using System;
+using System.Configuration;
+using System.Net.Configuration;
 using System.Net.Mail;
 
 namespace CALMENO.Public.Email
 {
     /// <summary>
-    /// 邮件发送：服务器与发件人来自配置的 system.net/mailSettings
+    /// 邮件发送：投递方式、投递目录、服务器与发件人来自配置的 system.net/mailSettings/smtp（Mono 的 SmtpClient 不读投递方式与目录）
     /// </summary>
     public class EmailSend
     {
@@ -15,7 +17,8 @@ namespace CALMENO.Public.Email
         {
             try
             {
-                using (SmtpClient client = new SmtpClient())
+                SmtpSection smtp = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+                using (SmtpClient client = new SmtpClient { DeliveryMethod = smtp.DeliveryMethod, PickupDirectoryLocation = smtp.SpecifiedPickupDirectory.PickupDirectoryLocation })
                 using (MailMessage mail = new MailMessage { Subject = title, Body = body, IsBodyHtml = isHtml })
                 {
                     foreach (string address in to)

@@ -9,7 +9,7 @@ using System.Web.Routing;
 namespace CALMENO.ERP.Portal
 {
     /// <summary>
-    /// 站点启动：注册路由；站点地址等设置（appSettings）
+    /// 站点启动：按 Web.config 配置日志，注册路由；站点地址等设置（appSettings）
     /// </summary>
     public class Global : HttpApplication
     {
@@ -47,6 +47,7 @@ namespace CALMENO.ERP.Portal
 
         protected void Application_Start()
         {
+            log4net.Config.XmlConfigurator.Configure();
             ViewEngines.Engines.Clear();
             ViewEngines.Engines.Add(new CaseInsensitiveRazorViewEngine());
             RouteTable.Routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
