@@ -29,6 +29,7 @@ namespace CALMENO.Tests
             Db.Core.ExecuteNonQuery("UPDATE global_sms_log SET addtime = addtime - INTERVAL 2 MINUTE WHERE mobile = @m", HashObject.CreateWith("m", mobile));
             string ret = site.PostText("/account/sendmessage", "mobile=" + mobile + "&type=" + type + "&piccode=" + PicCode());
             Assert.Contains("\"success\":true", ret);
+            Assert.DoesNotContain("checkCode", ret);
             return Db.Core.GetData("SELECT code FROM global_vcode WHERE mobile = @m ORDER BY id DESC LIMIT 1", HashObject.CreateWith("m", mobile)).GetString("code");
         }
 
@@ -128,10 +129,13 @@ namespace CALMENO.Tests
 
             Site jsonp = new Site();
             Assert.StartsWith("cb({\"success\":true", jsonp.PostText("/account/auth?callback=cb", "username=mfcsty111&password=123456&type=用户名"));
-            Assert.StartsWith("http://x.localhost/back?d=", Site.Location(jsonp.Post("/account/auth", "username=mfcsty111&password=123456&type=用户名&callbackurl=http://x.localhost/back")));
+            Assert.DoesNotContain("my-cb(", jsonp.PostText("/account/auth?callback=my-cb", "username=mfcsty111&password=123456&type=用户名"));
+            Assert.StartsWith("http://erp.localhost/back?d=", Site.Location(jsonp.Post("/account/auth", "username=mfcsty111&password=123456&type=用户名&callbackurl=http://erp.localhost/back")));
+            Assert.Null(Site.Location(jsonp.Post("/account/auth", "username=mfcsty111&password=123456&type=用户名&callbackurl=http://outside.example/back")));
             Assert.Contains("登录成功", new Site().PostText("/account/auth", "companyname=" + Uri.EscapeDataString("商业版.通用行业") + "&username=sycsty111&password=123456&logintype=2&handleurl=/x"));
             Assert.Contains("未找到相关用户信息", new Site().PostText("/account/auth", "companyname=none&username=sycsty111&password=123456&logintype=2", true));
             Assert.Contains("\"msg\":\"登录成功\"", new Site().Text("/account/authjs?username=mfcsty111&password=123456&type=用户名"));
+            Assert.DoesNotContain("my-cb(", new Site().Text("/account/authjs?username=mfcsty111&password=123456&type=用户名&jsoncallback=my-cb"));
 
             //连续输错 7 次锁定
             Site locked = new Site();
@@ -159,6 +163,7 @@ namespace CALMENO.Tests
             sso.Get("/service/writelogininfoto?tok=" + token.GetString("token") + "&s=" + token.GetString("sign"));
             Assert.Contains("authCallback({\"success\":true", sso.PostText("/sso/login", "success=true&msg=&needvcode=false&needaccounttype=false"));
             Assert.Equal("/info.html", Site.Location(sso.Get("/account/logon")));
+            Assert.DoesNotContain("a<3", sso.PostText("/sso/login", "success=false&msg=a%3C3&needvcode=false&needaccounttype=false"));
             Assert.Equal("/account/logon", Site.Location(sso.Get("/account/logoff")));
             Assert.Equal("/account/logon", Site.Location(sso.Get("/account/enterproduct")).ToLower());
         }
@@ -199,6 +204,7 @@ namespace CALMENO.Tests
             Assert.Contains("U盾未登记", new Site().PostText("/account/ulogin", "serialno=nokey&utype=1&random=r1&validatecode=" + answer));
             Assert.Contains("\"success\":true", new Site().PostText("/account/uauth", "username=mfcsfz111&serialno=" + serial + "&utype=1&random=r1&validatecode=" + answer, true));
             Assert.Contains("绑定的U盾已经失效", new Site().PostText("/account/uauth", "username=mfcsty111&serialno=" + serial + "&utype=1&random=r1&validatecode=" + answer, true));
+            Assert.Null(Site.Location(new Site().Post("/account/uauth", "username=mfcsfz111&serialno=" + serial + "&utype=1&random=r1&validatecode=" + answer + "&callbackurl=http://outside.example/back")));
         }
 
         [Fact]
@@ -254,15 +260,20 @@ namespace CALMENO.Tests
             string mobile = CustomerJobsTests.NewMobile(), openid = Db.Unique("wx");
             string code = SendSms(mobile, "agentapply");
             Assert.Contains("短信验证码错误", site.PostText("/mobile/agentapply", "cellphone=" + mobile + "&msgCode=1"));
+            Assert.Contains("请输入短信验证码", site.PostText("/mobile/agentapply", "cellphone=" + CustomerJobsTests.NewMobile() + "&company=co"));
             HashObject apply = site.PostText("/mobile/agentapply", "cellphone=" + mobile + "&msgCode=" + code + "&openid=" + openid + "&company=co&contactor=ct&qq=1").ToDictionary();
             Assert.True(apply.GetValue("success", false));
             Assert.Contains("\"success\":true", site.PostText("/mobile/agentextendsave", "applyid=" + apply.GetLong("applyid") + "&company=co2&contactor=ct2&qq=2"));
+            Assert.Contains("参数传递错误", new Site().PostText("/mobile/agentextendsave", "applyid=" + apply.GetLong("applyid") + "&company=co3"));
             Assert.StartsWith("/mobile/info?message=", Site.Location(site.Get("/mobile/agentapply?openid=" + openid)));
 
-            Assert.Contains("\"success\":false", site.PostText("/mobile/agentvalidate", "agent=default&username=agent_admin&agentpwd=x&imgCode=" + PicCode() + "&openid=" + openid));
+            string pic = PicCode();
+            Assert.Contains("\"success\":false", site.PostText("/mobile/agentvalidate", "agent=default&username=agent_admin&agentpwd=x&imgCode=" + pic + "&openid=" + openid));
+            Assert.Contains("图片验证码错误", site.PostText("/mobile/agentvalidate", "agent=default&username=agent_admin&agentpwd=y&imgCode=" + pic + "&openid=" + openid));
             Db.Core.ExecuteNonQuery("UPDATE global_agent_op SET password = MD5('agentpw') WHERE userid = 1", null);
             Assert.Contains("\"success\":true", site.PostText("/mobile/agentvalidate", "agent=default&username=agent_admin&agentpwd=agentpw&imgCode=" + PicCode() + "&openid=" + openid));
 
+            Assert.Contains("请输入短信验证码", site.PostText("/mobile/promoterapply", "cellphone=" + CustomerJobsTests.NewMobile() + "&userrealname=tui"));
             string pm = CustomerJobsTests.NewMobile();
             string pcode = SendSms(pm, "promoterapply");
             Assert.Contains("\"success\":true", site.PostText("/mobile/promoterapply", "cellphone=" + pm + "&msgCode=" + pcode + "&userrealname=tui&userid=2"));

@@ -120,6 +120,12 @@ namespace CALMENO.Tests
             Assert.Equal("{\"success\":true}", site.PostText("/order/cancle", "orderid=" + orderid));
             Assert.Equal(9, Order(orderid).GetInt("status"));
             Assert.Equal("{\"success\":false}", site.PostText("/order/cancle", "orderid=-1"));
+            //别家公司的订单
+            long others = OrderJobsTests.Submit(new CALMENO.InnerBLL.BLL.Customer.CustomerManager().PublicCustomerRegister(HashObject.CreateWith("cellphone", CustomerJobsTests.NewMobile()).With("password", "p")).GetLong("companyid"), CALMENO.InnerBLL.Enum.OrderType.BuyBase, 102);
+            Assert.Contains("没有找到该订单", site.Text("/service/orderdetail/" + others));
+            Assert.DoesNotContain("进销存标准版", site.Text("/buy/orderdetail?orderid=" + others));
+            Assert.Equal("{\"success\":false}", site.PostText("/order/cancle", "orderid=" + others));
+            Assert.Equal(1, Order(others).GetInt("status"));
 
             //非管理员
             Db.Erp.ExecuteNonQuery("INSERT INTO cfg_op (profileid, username, password, su) VALUES (@p, @u, MD5('op1'), 0)", HashObject.CreateWith("p", cid).With("u", "op" + mobile));
@@ -195,6 +201,12 @@ namespace CALMENO.Tests
             Assert.Contains("<td class=\"status\">支付待确认</td>", site.Text(Site.Location(site.Get(index))));
             Assert.Equal(2, Order(bank).GetInt("status"));
             Assert.Contains("订单当前状态不能支付", site.PostText("/order/buysuccess", "order=" + alipayOrder + "&selectPayType=2"));
+            //订单执行失败（ERP 刷新缓存失败）：通知答失败，订单记为执行异常
+            Db.Core.ExecuteNonQuery("UPDATE global_company_shard SET shardid = 999 WHERE companyid = @c", HashObject.CreateWith("c", cid));
+            long failing = SubmitOnSite(cid, 1, 601);
+            var wx2 = new SortedDictionary<string, string> { { "tradeno", failing.ToString() }, { "wxtradeno", "wx2" }, { "nostr", "n" }, { "totalfee", "100" }, { "callbackparams", failing.ToString() } };
+            Assert.Contains("\"success\":false", site.PostText("/order/weixinnotify?" + Query(wx2) + "&sign=" + Md5(SortedJoin(wx2) + "&key=wxkey"), ""));
+            Assert.Equal((int)CALMENO.InnerBLL.Enum.OrderExcuteResult.Exception, Order(failing).GetInt("excuteresult"));
         }
 
         [Fact]

@@ -45,6 +45,7 @@ namespace CALMENO.Tests
             site.Get("/home/new?m=" + marker + "y");
             Assert.Null(Db.Core.GetData("SELECT id FROM global_visitor WHERE visitPage LIKE CONCAT('%', @m)", HashObject.CreateWith("m", marker + "y")));
             Site fresh = new Site();
+            Assert.Equal(HttpStatusCode.OK, fresh.Get("/home/new", "https://www.baidu.com/s?wd=erp&utm_term").StatusCode);
             fresh.Get("/home/new?customerid=abc");
             Assert.Null(fresh.Cookie("fromcustomer"));
         }
@@ -70,6 +71,8 @@ namespace CALMENO.Tests
             Assert.Contains("下一篇：<a href=\"/news/newscontent/2-4\">门店管理功能上线", article);
             Assert.Contains("服务商：默认经销商 电话 400-000-0000", site.Text("/news/newscontent/2-2?type=1&userid=1"));
             Assert.DoesNotContain("<article>\r\n    <h1>云", site.Text("/news/newscontent/0-999"));
+            //没有关键字的文章：相关文章取同类文章
+            Assert.Contains("<li><a href=\"/news/newscontent/3-5\">合作伙伴</a></li>", site.Text("/news/newscontent/3-5"));
 
             string ip = "127.0.0.1", info = Db.Unique("client");
             Assert.Contains("\"success\":true", site.PostText("/news/savedownlog", "userid=3&clientinfo=" + info));
@@ -102,6 +105,7 @@ namespace CALMENO.Tests
             Assert.Equal("{\"version\":\"3.2.1.0\"}", site.Text("/product/checkclient"));
             Assert.Contains("打印管理器有更新[3.2.1.0]", site.Text("/product/checkplugin?version=3.1.0.0"));
             Assert.Equal("", site.Text("/product/checkplugin?version=3.2.1.0"));
+            Assert.Equal("", site.Text("/product/checkplugin?version=3.10.0.0"));
             var plugin = site.Get("/product/getplugin");
             Assert.Equal("laikenplugin-setup-3.2.1.0.exe", plugin.Content.Headers.ContentDisposition.FileName.Trim('"'));
             Assert.True(plugin.Content.ReadAsByteArrayAsync().Result.Length > 1000);

@@ -88,6 +88,15 @@ namespace CALMENO.Framework
             HashObject row = User.Core.GetData("SELECT domain FROM global_company_domain WHERE companyid = @companyid AND domain_type = @type;", HashObject.CreateWith("companyid", profileid).With("type", type));
             return row == null ? null : row.GetString("domain");
         }
+
+        /// <summary>
+        /// 域名是否登记在本系统中（分区的产品域名、公司的域名、代理商的域名）
+        /// </summary>
+        public static bool IsSystemDomain(string domain)
+        {
+            return User.Core.GetData(@"SELECT 1 FROM global_shard WHERE appdomain = @domain OR erpdomain = @domain UNION ALL SELECT 1 FROM global_company_domain WHERE domain = @domain
+                UNION ALL SELECT 1 FROM global_agent_domain WHERE domain = @domain LIMIT 1;", HashObject.CreateWith("domain", domain)) != null;
+        }
         #endregion
 
         /// <summary>

@@ -32,6 +32,10 @@ namespace CALMENO.ERP.Portal.Controllers
     {
         log4net.ILog log = log4net.LogManager.GetLogger("REQLOG");
         private string logined_page = "/info.html";
+        /// <summary>
+        /// JSONP 回调函数名
+        /// </summary>
+        private static readonly Regex callbackName = new Regex(@"^[\w$.]+$");
 
 
         static string defaultregister;
@@ -179,7 +183,7 @@ namespace CALMENO.ERP.Portal.Controllers
             model["ulcallbackurl", true] = Global.urlprefix_s + Url.Action("ulvalidatecallback");
 
             long agentid = 0;
-            Int64.TryParse(Response.Cookies.Get("agentid").Value, out agentid);
+            Int64.TryParse(CookieHelper.GetCookieValue("agentid"), out agentid);
             if (agentid > 0)
             {
                 model["domain", true] = InnerBLL.BLL.Agent.AgentManager.LoadAgentDomain(agentid);
@@ -417,11 +421,11 @@ namespace CALMENO.ERP.Portal.Controllers
             ho_log["ElapsedMilliseconds", true] = (t2 - t1).TotalMilliseconds;
             log.Info(ho_log);
             string jsoncallback = Request.QueryString["callback"];
-            if (!string.IsNullOrEmpty(jsoncallback))
+            if (!string.IsNullOrEmpty(jsoncallback) && callbackName.IsMatch(jsoncallback))
             {
                 return Content(string.Format(jsoncallback + "({0})", model.ToJsonString()));
             }
-            else if (!string.IsNullOrEmpty(callbackurl))
+            else if (!string.IsNullOrEmpty(callbackurl) && IsOwnUrl(callbackurl))
             {
                 string callburl = string.Format("{0}{1}d={2}", callbackurl, callbackurl.IndexOf("?") > 0 ? "&" : "?", model.ToJsonString());
                 return Redirect(callburl);
@@ -687,7 +691,7 @@ namespace CALMENO.ERP.Portal.Controllers
             ho_log["ElapsedMilliseconds", true] = (t2 - t1).TotalMilliseconds;
             log.Info(ho_log);
 
-            if (!string.IsNullOrEmpty(callbackurl))
+            if (!string.IsNullOrEmpty(callbackurl) && IsOwnUrl(callbackurl))
             {
                 string callburl = string.Format("{0}{1}d={2}", callbackurl, callbackurl.IndexOf("?") > 0 ? "&" : "?", model.ToJsonString());
                 return Redirect(callburl);
@@ -773,7 +777,7 @@ namespace CALMENO.ERP.Portal.Controllers
                     allinonedomain = domain.GetString("allinonedomain");
                 }
             }
-            if (!string.IsNullOrWhiteSpace(redirectdomain))
+            if (!string.IsNullOrWhiteSpace(redirectdomain) && IsOwnHost(redirectdomain))
             {
                 erpdomain = redirectdomain;
             }
@@ -886,7 +890,7 @@ namespace CALMENO.ERP.Portal.Controllers
             }
             HashObject ho = new HashObject();
             Int64 agentid = 0;
-            Int64.TryParse(Response.Cookies.Get("agentid").Value, out agentid);
+            Int64.TryParse(CookieHelper.GetCookieValue("agentid"), out agentid);
             if (agentid > 0)
             {
                 ho["domain", true] = InnerBLL.BLL.Agent.AgentManager.LoadAgentDomain(agentid);
@@ -1152,10 +1156,15 @@ namespace CALMENO.ERP.Portal.Controllers
                     success = false;
                 }
             }
-            catch
+            catch (MobileExistsException)
             {
                 success = true;
                 msg = "手机号码已被注册";
+            }
+            catch (Exception ex)
+            {
+                success = true;
+                msg = ex.Message;
             }
             var result = new
             {
@@ -1362,7 +1371,6 @@ namespace CALMENO.ERP.Portal.Controllers
                 success = true,
                 msg = "",
                 mobile = mobile,
-                checkCode = v
             });
         }
 
@@ -1391,11 +1399,37 @@ namespace CALMENO.ERP.Portal.Controllers
             ls.Add(new SelectListItem() { Value = "1", Selected = false, Text = "商 业 版" });
             ViewBag.version = ls;
         }
+
+        /// <summary>
+        /// 回调地址是本站地址或本系统的域名（登录令牌只交给这些地址）
+        /// </summary>
+        private bool IsOwnUrl(string url)
+        {
+            Uri uri;
+            if (Url.IsLocalUrl(url))
+            {
+                return true;
+            }
+            return Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) && IsOwnHost(uri.Host);
+        }
+
+        /// <summary>
+        /// 本站、产品的默认域名，或分区、公司、代理商登记的域名
+        /// </summary>
+        private bool IsOwnHost(string host)
+        {
+            return new[] { Request.Url.Host, Global.ErpDomain, Global.AllInOneDomain, Global.Mall2bDomain }.Contains(host, StringComparer.OrdinalIgnoreCase)
+                || GlobalBLL.IsSystemDomain(host);
+        }
         #endregion
         #region 三方授权登录
 
         public ActionResult AuthJS(string username, string password, string jsoncallback = "jsoncallback", AccountType type = AccountType.公司名)
         {
+            if (!callbackName.IsMatch(jsoncallback ?? ""))
+            {
+                return new HttpStatusCodeResult(400);
+            }
             HashObject ho = new HashObject();
             ho["success", true] = false;
             try

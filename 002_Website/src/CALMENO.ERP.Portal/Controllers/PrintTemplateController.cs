@@ -89,7 +89,7 @@ namespace CALMENO.ERP.Portal.Controllers
 				sql = "UPDATE global_print_template SET down_count=down_count+1 WHERE id=@id";
 				db.ExecuteNonQuery(sql, HashObject.CreateWith("id", id));
 
-				Response.Redirect(string.Format(src+ "?fn={0}.prt&ct=application/prt", data.GetString("title")));
+				Response.Redirect(src + "?fn=" + HttpUtility.UrlEncode(data.GetString("title")) + ".prt&ct=application/prt");
 				return null;
 			}
 			catch(Exception ex)

@@ -107,7 +107,7 @@ namespace CALMENO.ERP.Portal.Controllers
             }
             catch (Exception ex)
             {
-                return Json(new { success=false, msg = "进入体验帐套失败，过一会儿再试吧", detail=ex.Message+ex.StackTrace });
+                return Json(new { success=false, msg = "进入体验帐套失败，过一会儿再试吧", detail=ex.Message+ex.StackTrace }, JsonRequestBehavior.AllowGet);
             }
             var user= User.Current;
             return Json(new { success = true }, JsonRequestBehavior.AllowGet);
@@ -122,7 +122,7 @@ namespace CALMENO.ERP.Portal.Controllers
             }
             catch (Exception e)
             {
-                return Content("<script>alert('登录失败了，请联系客服人员');location.href='" + HttpUtility.JavaScriptStringEncode(Request.UrlReferrer.ToString()) + "';</script>");
+                return Content("<script>alert('登录失败了，请联系客服人员');location.href='" + HttpUtility.JavaScriptStringEncode(Request.UrlReferrer == null ? "/" : Request.UrlReferrer.ToString()) + "';</script>");
             }
             var user = User.Current;
             return RedirectToAction("enterproduct", "account");
@@ -247,7 +247,8 @@ namespace CALMENO.ERP.Portal.Controllers
         {
             var info = System.Diagnostics.FileVersionInfo.GetVersionInfo(Server.MapPath("~/laikenplugin-setup.exe"));
             version = version ?? "";
-            var res = new { version = info.FileVersion.Trim(), hasnewversion = version.Trim().CompareTo(info.FileVersion.Trim()) < 0 };
+            Version client;
+            var res = new { version = info.FileVersion.Trim(), hasnewversion = !Version.TryParse(version.Trim(), out client) || client < new Version(info.FileVersion.Trim()) };
             string str = "<html><head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\" /><script>{0}</script></head><body></body></html>";
             if(res.hasnewversion)
                 return Content(string.Format(str, $"if(confirm('打印管理器有更新[{res.version}]，更新内容请查阅帮助中心，是否下载？')){{location.href='//www.product-site.example/product/GetPlugin'}}"));

@@ -26,7 +26,7 @@ namespace CALMENO.ERP.Portal.Controllers
             foreach (string each in p.Split(new char[] { '&' }))
             {
                 string[] vv = each.Split(new char[] { '=' });
-                if (vv[0].ToLower() == strName.ToLower()) return vv[1];
+                if (vv[0].ToLower() == strName.ToLower()) return vv.Length > 1 ? vv[1] : "";
             }
             return "";
         }

@@ -133,7 +133,7 @@ namespace CALMENO.ERP.Portal.Controllers
             {
                 msg = "请输入短信验证码！";
             }
-            if (GlobalBLL.GetVCode(GlobalBLL.VCodeType.Agent, args[7]) != args[3])
+            else if (GlobalBLL.GetVCode(GlobalBLL.VCodeType.Agent, args[7]) != args[3])
             {
                 msg = "短信验证码错误！";
             }
@@ -147,6 +147,7 @@ namespace CALMENO.ERP.Portal.Controllers
                 {
                     GlobalBLL.ExpireVCode(GlobalBLL.VCodeType.Agent, args[7]);
                     applyid = applyInfo.GetLong("applyid", 0);
+                    Session["agentapplyid"] = applyid;
                 }
                 msg = applyInfo.GetString("msg", "");
             }
@@ -165,7 +166,8 @@ namespace CALMENO.ERP.Portal.Controllers
             long applyid = 0;
             long.TryParse(collection["applyid"], out applyid);
 
-            if (applyid <= 0)
+            //只能补充本人（本次会话）刚提交的申请
+            if (applyid <= 0 || !object.Equals(Session["agentapplyid"], applyid))
             {
                 msg = "参数传递错误！";
             }
@@ -221,6 +223,8 @@ namespace CALMENO.ERP.Portal.Controllers
             }
             else
             {
+                //图片验证码只能用一次
+                Session.Remove("piccode");
                 HashObject appInfo = null;
                 try
                 {
@@ -290,7 +294,7 @@ namespace CALMENO.ERP.Portal.Controllers
             {
                 msg = "请输入短信验证码！";
             }
-            try
+            else try
             {
                 if (GlobalBLL.GetVCode(GlobalBLL.VCodeType.Promoter, args[5]) != args[3])
                 {

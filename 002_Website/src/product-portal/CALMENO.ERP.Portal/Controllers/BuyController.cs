@@ -150,10 +150,14 @@ namespace CALMENO.ERP.Portal.Controllers
             if (orderID > 0)
             {
                 BuyBLL buyBLL = new BuyBLL();
-                orderDetailInfo = buyBLL.GetOneOrder(orderID);
+                orderDetailInfo = buyBLL.GetOneOrder(orderID) ?? new HashObject();
                 HashObject header = orderDetailInfo.GetValue<HashObject>("header", new HashObject());
                 int orderType = header.GetValue<int>("ordertype", 0);//服务类型  0：购买订单  非0 ：续费+升级
                 long profileid = header.GetLong("companyid", 0);
+                if (profileid != User.Current.CurrentProfileid)
+                {
+                    throw new CCException("参数传递错误");
+                }
                 header.Add("username", new BuyBLL().GetSysopByProfleid(profileid).GetString("username", "", 0, 0, "..."));
                 orderDetailInfo["header", true] = header;
                 if (orderType == 3)

@@ -39,7 +39,7 @@ namespace CALMENO.ERP.Portal.Controllers
             var biz = new BuyBLL();
             var find = biz.GetOneOrder(orderid);
 
-            if (find != null)
+            if (find != null && find.GetValue<HashObject>("header").GetLong("companyid") == User.Current.CurrentProfileid)
             {
                 biz.Cancle(orderid);
             }
@@ -152,17 +152,18 @@ namespace CALMENO.ERP.Portal.Controllers
                                 QRCodeErrorCorrect = QRCodeEncoder.ERROR_CORRECTION.M
                             };
 
-                            var bitmap = qrCodeEncoder.Encode(code_url);
-
-                            //将二维码转换为输出流
-                            var ms = new MemoryStream();
-                            bitmap.Save(ms, ImageFormat.Jpeg);
-                            var qrCodeData = new byte[ms.Length];
-                            ms.Position = 0;
-                            ms.Read(qrCodeData, 0, (int)ms.Length);
-                            ms.Close();
-                            //FileResult返回二维码
-                            return File(qrCodeData, "image/jpeg");
+                            using (var bitmap = qrCodeEncoder.Encode(code_url))
+                            using (var ms = new MemoryStream())
+                            {
+                                //将二维码转换为输出流
+                                bitmap.Save(ms, ImageFormat.Jpeg);
+                                var qrCodeData = new byte[ms.Length];
+                                ms.Position = 0;
+                                ms.Read(qrCodeData, 0, (int)ms.Length);
+                                ms.Close();
+                                //FileResult返回二维码
+                                return File(qrCodeData, "image/jpeg");
+                            }
                         }
 
                         return null;
@@ -484,7 +485,10 @@ namespace CALMENO.ERP.Portal.Controllers
 
             int paytype = 0;
             var selectTypeId = 2;
-            int.TryParse(collection["selectPayType"].ToString(), out selectTypeId);
+            if (!int.TryParse(collection["selectPayType"].ToString(), out selectTypeId))
+            {
+                selectTypeId = 2;
+            }
 
             paytype = (selectTypeId == 1 || selectTypeId == 2 ? 2 : selectTypeId);
 
@@ -590,7 +594,7 @@ namespace CALMENO.ERP.Portal.Controllers
                 obiz.UpdateOrderExcuteResult(orderid, OrderExcuteResult.Exception);
                 obiz.WritePromoterPercentageAndAgentRebate(orderid);
                 LogManager.GetLogger("ExecuteOrder").Info(e.Message);
-                new CCException(e.Message);
+                throw new CCException(e.Message);
             }
         }
     }

@@ -247,7 +247,7 @@ namespace CALMENO.ERP.Portal.Controllers
         {
             Random r = new Random(Guid.NewGuid().GetHashCode());
             string[] arr = { "130", "131", "132", "133", "134", "135", "136", "137", "138", "139", "151", "156", "158", "159" };
-            return arr[r.Next(0, arr.Length - 1)] + "****" + r.Next(1000, 9999);
+            return arr[r.Next(0, arr.Length)] + "****" + r.Next(1000, 10000);
         }
 
         /// <summary>
@@ -303,7 +303,7 @@ namespace CALMENO.ERP.Portal.Controllers
                     content["newstext", true] = newstext.Replace("\\\"", "");
                 }
                 //相关文章
-                string where = null;
+                string where = "1=1";
                 if (keyboard != "")
                 {
                     where = "(";

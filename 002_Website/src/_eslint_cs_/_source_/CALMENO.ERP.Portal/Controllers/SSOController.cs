@@ -22,7 +22,8 @@ namespace CALMENO.ERP.Portal.Controllers
                 htb["msg", true] = Request.Form["msg"];
                 htb["needvcode", true] = bool.Parse(Request.Form["needvcode"]);
                 htb["needaccounttype", true] = bool.Parse(Request.Form["needaccounttype"]);
-                return Content("<script>window.parent.authCallback(" + htb.ToJsonString() + ");</script>");
+                //"<" 写作 \u003c，消息中的标记不能结束脚本块
+                return Content("<script>window.parent.authCallback(" + htb.ToJsonString().Replace("<", "\\u003c") + ");</script>");
             }
             catch (Exception ex)
             {

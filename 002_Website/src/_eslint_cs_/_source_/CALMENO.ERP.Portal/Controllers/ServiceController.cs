@@ -86,6 +86,10 @@ namespace CALMENO.ERP.Portal.Controllers
                 }
 
                 HashObject data = orderManager.LoadOneOrder(id);
+                if (data.GetValue<HashObject>("order", new HashObject()).GetLong("companyid") != User.Current.CurrentProfileid)
+                {
+                    return View(new HashObject());
+                }
                 return View(data);
             }
             else
