@@ -277,6 +277,7 @@ namespace CALMENO.Tests
             string pm = CustomerJobsTests.NewMobile();
             string pcode = SendSms(pm, "promoterapply");
             Assert.Contains("\"success\":true", site.PostText("/mobile/promoterapply", "cellphone=" + pm + "&msgCode=" + pcode + "&userrealname=tui&userid=2"));
+            Assert.NotEqual(Crypt.CreateMD5Password(pm), Db.Core.GetData("SELECT password FROM global_agent_op WHERE username = @m", HashObject.CreateWith("m", pm)).GetString("password"));
             Assert.Contains("您已经拥有推广员账户", site.PostText("/account/sendmessage", "mobile=" + pm + "&type=promoterapply&piccode=" + PicCode()));
         }
 

@@ -60,6 +60,11 @@ namespace CALMENO.Tests
             Assert.Equal(agent, AgentManager.LoadAgentByAdrressSet(area + "某市"));
             Assert.Equal(0, AgentManager.LoadAgentByAdrressSet(area + "某市"));
             Assert.Equal(0, AgentManager.LoadAgentByAdrressSet("无此地区"));
+            //同一地区两家：按已分配数与比例轮流
+            string shared = Db.Unique("省");
+            long heavy = NewAgent(), light = NewAgent();
+            Db.Core.ExecuteNonQuery("INSERT INTO global_agent_auto_address (agentid, address, percent) VALUES (@h, @area, 0.7), (@l, @area, 0.3)", HashObject.CreateWith("h", heavy).With("l", light).With("area", shared));
+            Assert.Equal(new[] { heavy, light }, new[] { AgentManager.LoadAgentByAdrressSet(shared + "某市"), AgentManager.LoadAgentByAdrressSet(shared + "某市") });
             Db.Core.ExecuteNonQuery("INSERT INTO global_agent_domain (agentid, domain) VALUES (@a, 'agent.localhost')", HashObject.CreateWith("a", agent));
             Assert.Equal("agent.localhost", AgentManager.LoadAgentDomain(agent));
             Assert.Equal("", AgentManager.LoadAgentDomain(-1));
@@ -172,6 +177,7 @@ namespace CALMENO.Tests
             HashObject b2c = CompanyManager.GetNew2B2C(LkVersion.Integration_Strengthen, YesOrNo.No, YesOrNo.No);
             Assert.Equal((int)BaseServiceFlag.B2C_Ult, b2c.GetInt("b2c_version"));
             Assert.Equal(0, b2c.GetInt("b2b_has"));
+            Assert.Equal(3, b2c.GetInt("b2c_usercount"));
             Assert.Equal(BaseServiceFlag.ERP_Prof, CompanyManager.GetNewProductVersion(LkVersion.Integration_Standard, BaseServiceFlag.ERP_Prof));
 
             Db.Core.ExecuteNonQuery("INSERT INTO global_company_level_modify (companyid, aduit_type) VALUES (@c, 1)", HashObject.CreateWith("c", cid));

@@ -103,13 +103,17 @@ namespace CALMENO.Tests
                 .With("openid", openid).With("platform", "wxerp").With("fromhost", "weixin");
             Assert.Equal("短信验证码错误", new AccountManager().MRegister(data).GetString("msg"));
 
-            data["smscode_s"] = Crypt.CreateSign("123456" + mobile, 0, "www.cyreren.com");
+            data["smscode_s"] = Crypt.CreateSign("123456" + mobile, 0, CALMENO.InnerBLL.Tools.LoadInnerCfg("sms_sign_key"));
             HashObject ret = new AccountManager().MRegister(data);
             Assert.True(ret.GetValue("success", false));
             Assert.Equal((int)RegisterType.Weixin, new CustomerManager().GetAllInfo(ret.GetLong("companyid")).GetInt("register_type"));
             User user = UserLogin.LoginByOpenid(openid, "wxerp").GetValue<User>("user", null);
             Assert.Equal(ret.GetLong("companyid"), user.CurrentProfileid);
             Assert.Null(UserLogin.LoginByOpenid(openid, "qq"));
+            //请求中没有操作员时用注册结果中的操作员绑定
+            string other = Db.Unique("wx");
+            new AccountManager().BindOpenId(HashObject.CreateWith("openid", other).With("platform", "wxerp"), HashObject.CreateWith("companyid", 1).With("operatorid", 1), true);
+            Assert.NotNull(UserLogin.LoginByOpenid(other, "wxerp"));
         }
 
         private static HashObject SignedOpenData(string appid, string secret, string uid, string mobile)
@@ -135,6 +139,7 @@ namespace CALMENO.Tests
             Assert.Equal("ok", reg.GetString("type"));
             Assert.False(string.IsNullOrEmpty(reg.GetString("tok")));
             Assert.Equal("erp.localhost", reg.GetString("erpurl"));
+            Assert.Throws<OperatorNotFoundException>(() => UserLogin.ValidateLogin(mobile, "888888", UserLogin.LoginPlatform.web, AccountType.授权手机号, false));
 
             HashObject login = am.OpenConnect(SignedOpenData(appid, "sec", uid, mobile));
             Assert.Equal("ok", login.GetString("type"));
@@ -148,7 +153,7 @@ namespace CALMENO.Tests
         {
             string openid = Db.Unique("wx"), mobile = NewMobile();
             HashObject data = HashObject.CreateWith("cellphone", mobile).With("password", "pw").With("smscode", "1").With("openid", openid).With("platform", "wxerp")
-                .With("smscode_s", Crypt.CreateSign("1" + mobile, 0, "www.cyreren.com"));
+                .With("smscode_s", Crypt.CreateSign("1" + mobile, 0, CALMENO.InnerBLL.Tools.LoadInnerCfg("sms_sign_key")));
             long cid = new AccountManager().MRegister(data).GetLong("companyid");
             CustomerManager cm = new CustomerManager();
 

@@ -113,6 +113,13 @@ namespace CALMENO.Tests
             Assert.Equal(2000, balances.Single(b => b.GetLong("productid") == 6).GetInt("balance_count"));
             Assert.Equal(100, balances.Single(b => b.GetLong("productid") == 5).GetInt("balance_count"));
             Assert.Equal(new long[] { 2, 3, 5, 6 }, pm.LoadProductBalance(cid).Select(b => b.GetLong("productid")).OrderBy(p => p));
+
+            //产品回调报告失败：订单不执行
+            Db.Core.ExecuteNonQuery(@"INSERT IGNORE INTO product_info (productid, typeid, product_name, product_flag, deal_type, visible_type, buy_back_url) VALUES (99, 5, '回调失败', 1, 1, 0, 'CALMENO.InnerBLL.BLL.Product.CallBack.YuntongxunBalance');
+                INSERT IGNORE INTO product_price (priceid, productid, scale, price, visible_type) VALUES (9901, 99, 1, 1, 0)", null);
+            long failing = Submit(cid, OrderType.BuyService, 9901);
+            Assert.Equal("订单执行失败！", Assert.Throws<CCException>(() => om.ExecuteOrder(failing)).Message);
+            Assert.NotEqual(10, om.LoadOneOrder(failing).GetValue<HashObject>("order", null).GetInt("status"));
         }
 
         [Fact]

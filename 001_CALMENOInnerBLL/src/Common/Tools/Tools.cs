@@ -152,7 +152,7 @@ namespace CALMENO.InnerBLL
                 return false;
             }
         }
-        public static Dictionary<string, bool> haveCache = new Dictionary<string, bool>();
+        public static System.Collections.Concurrent.ConcurrentDictionary<string, bool> haveCache = new System.Collections.Concurrent.ConcurrentDictionary<string, bool>();
         #endregion
 
         #region 生成以当前时间为准+/-多少个月，四舍五入月份天数后的新日期

@@ -72,6 +72,7 @@ namespace CALMENO.InnerBLL.BLL.API
             }
             catch (Exception ex)
             {
+                isTrue = false;
                 message = "调用禅道接口错误：" + ex.Message;
                 log4net.ILog log0 = log4net.LogManager.GetLogger("ERP接口调用错误");
                 log0.Error(ex.StackTrace);

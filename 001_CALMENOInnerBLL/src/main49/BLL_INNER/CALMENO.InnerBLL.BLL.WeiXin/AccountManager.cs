@@ -31,7 +31,7 @@ namespace CALMENO.InnerBLL.BLL.WeiXin
                 string smscode = data.GetString("smscode").Trim();
                 string smscodes = data.GetString("smscode_s");
 
-                if (Crypt.CreateSign(smscode + data.GetString("cellphone").Trim(), 0, "www.cyreren.com") != smscodes)
+                if (Crypt.CreateSign(smscode + data.GetString("cellphone").Trim(), 0, Tools.LoadInnerCfg("sms_sign_key")) != smscodes)
                 {
                     return HashObject.CreateWith("success", false).With("msg", "短信验证码错误");
                 }
@@ -203,7 +203,7 @@ namespace CALMENO.InnerBLL.BLL.WeiXin
             ret["cellphone", true] = data.GetString("cellphone");
             ret["companyrealname", true] = data.GetString("companyname");
             ret["openid", true] = data.GetString("uid");
-            ret["password", true] = "888888";
+            ret["password", true] = Guid.NewGuid().ToString("N");
             ret["platform", true] = data.GetString("appid", data.GetString("platform")); //强制使用appid的类型
             ret["email", true] = data.GetString("email");
             ret["qq", true] = data.GetString("qq");
@@ -229,7 +229,7 @@ namespace CALMENO.InnerBLL.BLL.WeiXin
 
             if (!string.IsNullOrWhiteSpace(openid))
             {
-                if (data.GetLong("operatorid") > 0)
+                if (data.GetLong("operatorid") > 0 || rdata.GetLong("operatorid") > 0)
                 {
                     UserLogin.BindUser(openid, rdata.GetLong("companyid"), data.GetLong("operatorid") > 0 ? data.GetLong("operatorid") : rdata.GetLong("operatorid"), data.GetString("platform"), "", 0, 0, 0);
                 }

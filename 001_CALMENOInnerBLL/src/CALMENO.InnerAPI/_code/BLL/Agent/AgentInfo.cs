@@ -111,7 +111,7 @@ namespace CALMENO.InnerBLL.BLL.Agent
                 return null;
             }
             long cookieagentid = 0;
-            long.TryParse(HttpContext.Current.Response.Cookies.Get("agentid").Value, out cookieagentid);
+            long.TryParse(CookieHelper.GetCookieValue("agentid"), out cookieagentid);
             //如果cookies中有代理商ID那么获取当前的代理商
             if (cookieagentid > 0)
             {

@@ -127,8 +127,8 @@ namespace CALMENO.InnerBLL.BLL.Customer
             HashObject hash = new HashObject();
             YesOrNo new_b2b_has = old_b2b_has, new_b2c_has = old_b2c_has;
             BaseServiceFlag new_B2B = BaseServiceFlag.B2B_Prof, new_B2C = BaseServiceFlag.B2C_Prof;
-            Int32 edi_usercount = Int32.Parse(Tools.LoadInnerCfg("default_b2c_usercount"));
-            Int32 b2b_usercount = Int32.Parse(Tools.LoadInnerCfg("default_b2b_usercount"));
+            Int32 edi_usercount = Int32.Parse(Tools.LoadInnerCfg("default_b2b_usercount"));
+            Int32 b2c_usercount = Int32.Parse(Tools.LoadInnerCfg("default_b2c_usercount"));
             switch (lk_version)
             {
                 case LkVersion.Base:
@@ -203,7 +203,7 @@ namespace CALMENO.InnerBLL.BLL.Customer
             if (new_b2c_has == YesOrNo.Yes)
             {
                 hash.Add("b2c_version", (int)new_B2C);
-                hash.Add("b2c_usercount", b2b_usercount);
+                hash.Add("b2c_usercount", b2c_usercount);
 
             }
             return hash;

@@ -176,7 +176,7 @@ namespace CALMENO.InnerBLL.BLL.Customer
 
             //公司注册必须参数
             data["isexp"] = string.IsNullOrEmpty(data.GetString("isexp")) ? "1" : data["isexp"];
-            data["companyrealname"] = string.IsNullOrEmpty(data.GetString("companyrealname")) || data.GetString("companyrealname").IndexOf("点击修改") > 0 ? Tools.LoadInnerCfg("official_companyrealname") : data["companyrealname"];
+            data["companyrealname"] = string.IsNullOrEmpty(data.GetString("companyrealname")) || data.GetString("companyrealname").IndexOf("点击修改") >= 0 ? Tools.LoadInnerCfg("official_companyrealname") : data["companyrealname"];
             data["contacts"] = string.IsNullOrEmpty(data.GetString("contacts")) ? "" : data["contacts"];
             data["telephone"] = telephone;
             data["qq"] = data.GetString("qq");

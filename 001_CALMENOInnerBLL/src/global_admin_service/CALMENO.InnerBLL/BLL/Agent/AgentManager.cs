@@ -162,7 +162,7 @@ namespace CALMENO.InnerBLL.BLL.Agent
                             {
                                 p["priority"] = totalCount * (p.GetDecimal("percent") / percentCount) - p.GetInt("count_for_month");
                             }
-                            current_agent = addressSetList2.OrderByDescending(m => m.GetDecimal("priority")).OrderByDescending(m => m.GetDecimal("percent")).First();
+                            current_agent = addressSetList2.OrderByDescending(m => m.GetDecimal("priority")).ThenByDescending(m => m.GetDecimal("percent")).First();
                         }
                     }
                     #region 注册分配
@@ -244,7 +244,7 @@ namespace CALMENO.InnerBLL.BLL.Agent
                 paramDict.Add("agentid", appagentId);
                 paramDict.Add("username", cellphone);
                 paramDict.Add("userrealname", userrealname);
-                paramDict.Add("pwd", Crypt.CreateMD5Password(cellphone));
+                paramDict.Add("pwd", Crypt.CreateMD5Password(Guid.NewGuid().ToString("N")));
                 paramDict.Add("tel", cellphone == null ? "" : cellphone);
                 paramDict.Add("modifytime", DateTime.Now);
                 paramDict.Add("openid", openid == null ? "" : openid);
@@ -360,7 +360,7 @@ namespace CALMENO.InnerBLL.BLL.Agent
                 paramDict.Add("company", companyname == null ? "" : companyname);
                 paramDict.Add("QQ", qq == null ? "" : qq);
                 paramDict.Add("apply_result", 0);
-                paramDict.Add("from_type", (string.IsNullOrEmpty(CookieHelper.GetCookieValue("sourceflag"))) ? 0 : int.Parse(CookieHelper.GetCookieValue("sourceflag")));
+                paramDict.Add("from_type", CookieHelper.GetCookieValue("sourceflag").ToInt());
                 paramDict.Add("clientip", clientip);
                 paramDict.Add("fromhost", string.IsNullOrEmpty(CookieHelper.GetCookieValue("fromhost")) ? "" : CookieHelper.GetCookieValue("fromhost"));
                 paramDict.Add("fromhostkeywords", string.IsNullOrEmpty(CookieHelper.GetCookieValue("fromhost_keywords")) ? "" : CookieHelper.GetCookieValue("fromhost_keywords"));

@@ -639,11 +639,11 @@ namespace CALMENO.InnerBLL.BLL.Order
 					decimal yearDiscount = 1m;
 					if (years == 2)
 					{
-						decimal.TryParse(Tools.LoadInnerCfg("discount_two_year"), out yearDiscount);
+						yearDiscount = decimal.TryParse(Tools.LoadInnerCfg("discount_two_year"), out decimal twoYear) ? twoYear : 1m;
 					}
 					else if (years >= 3)
 					{
-						decimal.TryParse(Tools.LoadInnerCfg("discount_three_year"), out yearDiscount);
+						yearDiscount = decimal.TryParse(Tools.LoadInnerCfg("discount_three_year"), out decimal threeYear) ? threeYear : 1m;
 					}
 					orderMoney = Math.Round(orderMoney * yearDiscount);
 				}
@@ -757,7 +757,7 @@ namespace CALMENO.InnerBLL.BLL.Order
 			HashObject order = (orderInfo == null) ? null : orderInfo.GetValue("order", (HashObject)null);
 			HashObjectList details = (orderInfo == null) ? null : orderInfo.GetValue("list", (HashObjectList)null);
 			HashObject paylog = (orderInfo == null) ? null : orderInfo.GetValue("paylog", (HashObject)null);
-			long companyid = order.GetLong("companyid", 0L);
+			long companyid = (order == null) ? 0L : order.GetLong("companyid", 0L);
 			ProductManager productManager = new ProductManager();
 			HashObjectList productBalances = productManager.LoadProductBalance(companyid);
 			int years = 1;
@@ -794,7 +794,7 @@ namespace CALMENO.InnerBLL.BLL.Order
 						orderUpdate["paytime", true] = DateTime.Now;
 						orderUpdate["status", true] = OrderStatus.Finished;
 						UpdateOrder(orderUpdate, HashObject.CreateWith("orderid", orderid));
-						if (paylog == null || paylog.GetInt("", 0) != 2)
+						if (paylog == null || paylog.GetInt("status", 0) != 2)
 						{
 							HashObject payUpdate = new HashObject();
 							payUpdate["status", true] = PayStatus.Successed;
@@ -924,7 +924,7 @@ namespace CALMENO.InnerBLL.BLL.Order
 							}
 							else
 							{
-								new CCException("订单执行失败！");
+								throw new CCException("订单执行失败！");
 							}
 						}
 					}
