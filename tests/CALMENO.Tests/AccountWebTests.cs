@@ -164,6 +164,16 @@ namespace CALMENO.Tests
             Assert.Contains("authCallback({\"success\":true", sso.PostText("/sso/login", "success=true&msg=&needvcode=false&needaccounttype=false"));
             Assert.Equal("/info.html", Site.Location(sso.Get("/account/logon")));
             Assert.DoesNotContain("a<3", sso.PostText("/sso/login", "success=false&msg=a%3C3&needvcode=false&needaccounttype=false"));
+            //令牌只能用一次，过期的令牌无效
+            string old = Db.Unique("tok");
+            Db.Core.ExecuteNonQuery("INSERT INTO global_login_token (token, profileid, opid, addtime) VALUES (@t, 1, 1, NOW() - INTERVAL 2 DAY)", HashObject.CreateWith("t", old));
+            foreach (string link in new[] { "tok=" + token.GetString("token") + "&s=" + token.GetString("sign"), "tok=" + old + "&s=" + Crypt.CreateSign(old + "11", 0, "www.vendor.example") })
+            {
+                Site again = new Site();
+                again.Get("/service/writelogininfoto?" + link);
+                again.PostText("/sso/login", "success=true&msg=&needvcode=false&needaccounttype=false");
+                Assert.Null(Site.Location(again.Get("/account/logon")));
+            }
             Assert.Equal("/account/logon", Site.Location(sso.Get("/account/logoff")));
             Assert.Equal("/account/logon", Site.Location(sso.Get("/account/enterproduct")).ToLower());
         }

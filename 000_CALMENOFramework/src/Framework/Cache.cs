@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Web;
 
 namespace CALMENO.Framework
@@ -83,7 +84,8 @@ namespace CALMENO.Caching
                 {
                     return item.Item1;
                 }
-                items.TryRemove(key, out item);
+                //只删除这个过期的值（其间写入的新值保留）
+                ((ICollection<KeyValuePair<string, Tuple<object, DateTime>>>)items).Remove(new KeyValuePair<string, Tuple<object, DateTime>>(key, item));
             }
             return null;
         }

@@ -86,20 +86,33 @@ namespace CALMENO.Framework
                 }
                 return;
             }
+            //某个连接提交失败时，其余的回滚，全部连接都关闭，再抛出第一个异常
+            Exception error = null;
             foreach (MySqlTransaction tran in transactions.Values)
             {
                 MySqlConnection conn = tran.Connection;
-                if (completed && !doomed)
+                try
                 {
-                    tran.Commit();
+                    if (completed && !doomed && error == null)
+                    {
+                        tran.Commit();
+                    }
+                    else
+                    {
+                        tran.Rollback();
+                    }
                 }
-                else
+                catch (Exception e)
                 {
-                    tran.Rollback();
+                    error = error ?? e;
                 }
                 conn.Dispose();
             }
             transactions.Clear();
+            if (error != null)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+            }
         }
     }
 }

@@ -115,6 +115,11 @@ namespace CALMENO.Framework
         /// </summary>
         public const int MaxTryCount = 7;
 
+        /// <summary>
+        /// 登录令牌的有效时间（分钟）
+        /// </summary>
+        public const int TokenMinutes = 30;
+
         public static User ValidateLogin(string username, string password, LoginPlatform platform)
         {
             return ValidateLogin(username, password, platform, AccountType.公司名, true);
@@ -135,7 +140,7 @@ namespace CALMENO.Framework
             {
                 throw new OperatorNotFoundException("操作员不存在");
             }
-            return CheckPassword(ops[0], password, countRetry);
+            return CheckPassword(ops[0], password, countRetry, platform);
         }
 
         /// <summary>
@@ -149,7 +154,7 @@ namespace CALMENO.Framework
             {
                 throw new OperatorNotFoundException("操作员不存在");
             }
-            return CheckPassword(op, password, true);
+            return CheckPassword(op, password, true, platform);
         }
 
         /// <summary>
@@ -163,10 +168,10 @@ namespace CALMENO.Framework
             {
                 throw new OperatorNotFoundException("U盾未绑定该操作员");
             }
-            return SignIn(op);
+            return SignIn(op, LoginPlatform.web);
         }
 
-        private static User CheckPassword(HashObject op, string password, bool countRetry)
+        private static User CheckPassword(HashObject op, string password, bool countRetry, LoginPlatform platform)
         {
             if (op.GetInt("is_locked") == 1)
             {
@@ -188,10 +193,10 @@ namespace CALMENO.Framework
                 throw new OperatorNotFoundException("密码不正确") { TryCount = tryCount };
             }
             User.Erp.ExecuteNonQuery("UPDATE cfg_op SET try_count = 0 WHERE opid = @opid;", key);
-            return SignIn(op);
+            return SignIn(op, platform);
         }
 
-        private static User SignIn(HashObject op)
+        private static User SignIn(HashObject op, LoginPlatform platform)
         {
             HashObject company = GetCompany((int)op.GetLong("profileid"));
             if (company == null)
@@ -208,23 +213,25 @@ namespace CALMENO.Framework
             }
             User user = new User(op, company);
             user.SignIn();
-            GetTokenInfo(user.CurrentProfileid, user.OpID, LoginPlatform.web);
+            GetTokenInfo(user.CurrentProfileid, user.OpID, platform);
             return user;
         }
 
         /// <summary>
-        /// 单点登录：以地址中的令牌（tok/token 与 s/sign）登录
+        /// 单点登录：以地址中的令牌（tok/token 与 s/sign）登录；令牌在有效时间内只能用一次
         /// </summary>
         public static User WriteCookieFromUrl()
         {
             HttpRequest request = HttpContext.Current.Request;
             string token = request["tok"] ?? request["token"];
             string sign = request["s"] ?? request["sign"];
-            HashObject row = string.IsNullOrEmpty(token) ? null : User.Core.GetData("SELECT * FROM global_login_token WHERE token = @token;", HashObject.CreateWith("token", token));
+            HashObject row = string.IsNullOrEmpty(token) ? null : User.Core.GetData("SELECT * FROM global_login_token WHERE token = @token AND addtime > NOW() - INTERVAL @minutes MINUTE;",
+                HashObject.CreateWith("token", token).With("minutes", TokenMinutes));
             if (row == null || Crypt.CreateSign(token + row.GetLong("profileid") + row.GetLong("opid"), 0, "www.vendor.example") != sign)
             {
                 return null;
             }
+            User.Core.ExecuteNonQuery("DELETE FROM global_login_token WHERE token = @token;", HashObject.CreateWith("token", token));
             User user = User.Load(row.GetLong("profileid"), row.GetLong("opid"));
             if (user != null)
             {
