@@ -88,7 +88,7 @@ namespace CALMENO.ERP.Portal.Controllers
         /// <returns></returns>
         public static bool IsAdminByOp(long opid, long profileid)
         {
-            DALBase dal = new DALBase("erp", "cfg_op", DBrwType.Readonly, true);
+            DALBase dal = new DALBase("erp", "cfg_op", DBrwType.Read, true);
             string sql = @"SELECT su FROM cfg_op WHERE opid = @opid AND profileid = @profileid;";
             bool isAdmin = false;
             try
@@ -160,10 +160,10 @@ namespace CALMENO.ERP.Portal.Controllers
             HashObject htb = new HashObject();
             try
             {
-                DbHelper get_client_logo_db = DbHelper.Create(DBType.MySql, ConfigurationManager.ConnectionStrings["lknews"].ToString());
+                DbHelper db = DbHelper.Create(DBType.MySql, ConfigurationManager.ConnectionStrings["lknews"].ToString());
                 string links_sql = @"SELECT id,title,(SELECT befrom FROM `lk_ecms_news_data_1` WHERE id = n.id) AS URL FROM `lk_ecms_news` n WHERE classid = 3 ORDER BY truetime DESC;";
 
-                var links = get_client_logo_db.GetDataList(links_sql, null, 0);
+                var links = db.GetDataList(links_sql, null, 0);
 
                 HashObject listsdata = LoadLists(0, 0, 6);
 
@@ -195,10 +195,10 @@ namespace CALMENO.ERP.Portal.Controllers
             HashObject htb = new HashObject();
             try
             {
-                DbHelper get_client_logo_db = DbHelper.Create(DBType.MySql, ConfigurationManager.ConnectionStrings["lknews"].ToString());
+                DbHelper db = DbHelper.Create(DBType.MySql, ConfigurationManager.ConnectionStrings["lknews"].ToString());
                 string links_sql = @"SELECT id,title,titlepic AS pic,titleurl AS URL,smalltext,FROM_UNIXTIME(truetime) AS modifytime FROM `lk_ecms_news` WHERE classid = 2 ORDER BY truetime DESC LIMIT 5;";
 
-                var links = get_client_logo_db.GetDataList(links_sql, null, 0);
+                var links = db.GetDataList(links_sql, null, 0);
                 int count = links == null ? 0 : links.Count;
 
                 htb.Add("newscount", count);
@@ -364,14 +364,14 @@ namespace CALMENO.ERP.Portal.Controllers
             try
             {
                 int StartRowIndex = pageIndex * PageRows;
-                DbHelper get_client_logo_db = DbHelper.Create(DBType.MySql, ConfigurationManager.ConnectionStrings["lknews"].ToString());
+                DbHelper db = DbHelper.Create(DBType.MySql, ConfigurationManager.ConnectionStrings["lknews"].ToString());
                 string sql = "SELECT id,classid,username,title,titlepic AS pic,titleurl AS URL,smalltext,FROM_UNIXTIME(truetime) AS modifytime FROM `lk_ecms_news` WHERE " + where + " ORDER BY truetime DESC LIMIT " + StartRowIndex + "," + PageRows + ";";
                 //获取数据
-                var list = get_client_logo_db.GetDataList(sql);
+                var list = db.GetDataList(sql);
 
                 helpCenterdata.Add("itemslist", list);
 
-                HashObject countData = get_client_logo_db.GetData("select count(*) as count FROM `lk_ecms_news` WHERE " + where);
+                HashObject countData = db.GetData("select count(*) as count FROM `lk_ecms_news` WHERE " + where);
                 helpCenterdata["itmescount", true] = countData.GetInt("count");
                 HashObjectList pagelist = new HashObjectList();
                 var pagecount = Math.Ceiling(countData.GetValue("count", 0d) / PageRows);
