@@ -41,12 +41,12 @@ namespace CALMENO.InnerBLL.BLL
                     HashObject param = new HashObject();
                     param["companyid"] = companyID;
                     param["#limit"] = string.Format(" limit {0},{1}", (pageIndex - 1) * pageSize, pageSize);
-                    DateTime dt206 = DateTime.Now;
-                    if (!DateTime.TryParse(Tools.LoadInnerCfg("work_feedback_release_time"), out dt206))
+                    DateTime releaseTime = DateTime.Now;
+                    if (!DateTime.TryParse(Tools.LoadInnerCfg("work_feedback_release_time"), out releaseTime))
                     {
-                        dt206 = DateTime.Now;
+                        releaseTime = DateTime.Now;
                     }
-                    param["addtime"] = dt206;
+                    param["addtime"] = releaseTime;
                     HashObjectList alist = db.GetDataList(param, "get_work_list", SqlType.MySql);
                     HashObject rowresult = db.GetData(param, "get_work_list_count", SqlType.MySql);
                     IEnumerable<long> ids = alist.Select(a => a.GetLong("workid"));
@@ -112,12 +112,12 @@ namespace CALMENO.InnerBLL.BLL
                     HashObject param = new HashObject();
                     param["companyid"] = companyID;
                     param["#limit"] = "";
-                    DateTime dt206 = DateTime.Now;
-                    if (!DateTime.TryParse(Tools.LoadInnerCfg("work_feedback_release_time"), out dt206))
+                    DateTime releaseTime = DateTime.Now;
+                    if (!DateTime.TryParse(Tools.LoadInnerCfg("work_feedback_release_time"), out releaseTime))
                     {
-                        dt206 = DateTime.Now;
+                        releaseTime = DateTime.Now;
                     }
-                    param["addtime"] = dt206;
+                    param["addtime"] = releaseTime;
                     HashObjectList alist = db.GetDataList(param, "get_work_list", SqlType.MySql);
                     IEnumerable<long> ids = alist.Select(a => a.GetLong("workid"));
                     if (ids.Count() > 0)

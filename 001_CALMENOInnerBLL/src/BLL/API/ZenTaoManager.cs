@@ -20,7 +20,7 @@ namespace CALMENO.InnerBLL.BLL.API
             HashObject data = new HashObject();
             data.With("workid", workid);
             SingleDALBaseMysql dal = new SingleDALBaseMysql("ccglobal", "global_company_work");
-            HashObject para = dal.GetData(data, "getdata", SqlType.PROC);
+            HashObject para = dal.GetData(data, "getdata", SqlType.StoredProcedure);
             if (para != null && para.Count > 0)
             {
                 data["Type", true] = para.GetInt("work_type", 0);
@@ -74,8 +74,8 @@ namespace CALMENO.InnerBLL.BLL.API
             {
                 isTrue = false;
                 message = "调用禅道接口错误：" + ex.Message;
-                log4net.ILog log0 = log4net.LogManager.GetLogger("ERP接口调用错误");
-                log0.Error(ex.StackTrace);
+                log4net.ILog log = log4net.LogManager.GetLogger("ERP接口调用错误");
+                log.Error(ex.StackTrace);
 
             }
             ret["message", true] = message;

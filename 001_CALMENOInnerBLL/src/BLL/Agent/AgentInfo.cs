@@ -101,8 +101,8 @@ namespace CALMENO.InnerBLL.BLL.Agent
             AgentInfo agentInfo = new AgentInfo();
             //4.0 下，从域名捕获代理商 ID
             string domain = HttpContext.Current.Request.Url.DnsSafeHost;
-            long agentid1 = 0;
-            DbHelper dbHelper = DbHelper.Create(DBType.MYSQL, DALConfig.CoreConnString);
+            long agentid = 0;
+            DbHelper dbHelper = DbHelper.Create(DBType.MySql, DALConfig.CoreConnString);
             //先通过当前域名获取到当前域名对应的代理商
             HashObject agentFind = dbHelper.GetData("select domain,agentid from global_agent_domain where domain = @domain", HashObject.CreateWith("domain", domain), System.Data.CommandType.Text);
             if (agentFind == null)
@@ -115,29 +115,29 @@ namespace CALMENO.InnerBLL.BLL.Agent
             //如果cookies中有代理商ID那么获取当前的代理商
             if (cookieagentid > 0)
             {
-                agentid1 = cookieagentid;
+                agentid = cookieagentid;
             }
             else
             {
-                agentid1 = agentFind.GetLong("agentid", 0);
+                agentid = agentFind.GetLong("agentid", 0);
             }
             HashObject agentInfoFind = new HashObject();
-            agentInfoFind["agentid", true] = agentid1;
+            agentInfoFind["agentid", true] = agentid;
             //根据获取到的代理商查询对应的代理商信息
             HashObject funcAgentInfo = dbHelper.GetData("SELECT agentrealname FROM `global_agent` WHERE agentid=@agentid", agentInfoFind, System.Data.CommandType.Text);
             if (funcAgentInfo == null)
             {
                 //就代理商不存在，那么代理商ID和获取代理商信息为0
-                agentid1 = 0;
-                agentInfoFind["agentid", true] = agentid1;
+                agentid = 0;
+                agentInfoFind["agentid", true] = agentid;
                 funcAgentInfo = dbHelper.GetData("SELECT agentrealname FROM `global_agent` WHERE agentid=@agentid", agentInfoFind, System.Data.CommandType.Text);
             }
             agentInfo.AgentFullName = funcAgentInfo.GetString("agentrealname", "");
-            agentInfo.AgentID = agentid1;
-            agentInfo.IsSelsatix = agentid1 == 0;
+            agentInfo.AgentID = agentid;
+            agentInfo.IsSelsatix = agentid == 0;
 
             HashObject whereParams = new HashObject();
-            whereParams["agentid", true] = agentid1;
+            whereParams["agentid", true] = agentid;
             HashObjectList list = dbHelper.GetDataList("SELECT k,v FROM `global_agent_property` WHERE agentid=@agentid", whereParams, 0, System.Data.CommandType.Text);
             HashObject kvPair = new HashObject();
             foreach (var data in list)

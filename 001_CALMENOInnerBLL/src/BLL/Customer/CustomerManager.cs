@@ -993,7 +993,7 @@ namespace CALMENO.InnerBLL.BLL.Customer
                                   ) ;
                                 ";
 
-                DbHelper dbhelper = DbHelper.Create(DBType.Mysql, DALConfig.CoreConnString);
+                DbHelper dbhelper = DbHelper.Create(DBType.MySql, DALConfig.CoreConnString);
                 dbhelper.ExecuteNonQuery(sql, para, CommandType.Text);
             }
             catch (Exception ex)
@@ -1012,7 +1012,7 @@ namespace CALMENO.InnerBLL.BLL.Customer
         /// <returns></returns>
         public bool AddLevelChange(HashObject data)
         {
-            DbHelper db = DbHelper.Create(DBType.Mysql, DALConfig.CoreConnString);
+            DbHelper db = DbHelper.Create(DBType.MySql, DALConfig.CoreConnString);
             var sql = @"insert into global_company_level_modify (companyid,old_level,new_level,old_active_type,new_active_type,is_sys_change,userid,change_time)
                         values (@companyid,@old_level,@new_level,@old_active_type,@new_active_type,@is_sys_change,@userid,@change_time);";
             db.ExecuteNonQuery(sql, data, CommandType.Text);
@@ -1025,7 +1025,7 @@ namespace CALMENO.InnerBLL.BLL.Customer
         /// <returns></returns>
         public void CancelLevelAudit(long companyid, int auditype = 1)
         {
-            DbHelper db = DbHelper.Create(DBType.Mysql, DALConfig.CoreConnString);
+            DbHelper db = DbHelper.Create(DBType.MySql, DALConfig.CoreConnString);
             var sql = @"UPDATE `global_company_level_modify` SET aduit_status = 4 WHERE aduit_status = 0 AND aduit_type = @aduit_type AND companyid = @companyid;";
             db.ExecuteNonQuery(sql, HashObject.CreateWith("companyid", companyid).With("aduit_type", auditype), CommandType.Text);
         }
@@ -1037,7 +1037,7 @@ namespace CALMENO.InnerBLL.BLL.Customer
         /// <returns></returns>
         public string[] LoadOtherSalers(long companyid, long agentid)
         {
-            DbHelper dbhelper = DbHelper.Create(DBType.Mysql, DALConfig.CoreConnString);
+            DbHelper dbhelper = DbHelper.Create(DBType.MySql, DALConfig.CoreConnString);
             string sql = @"SELECT GROUP_CONCAT(userid) as ids
                             FROM global_agent_op
                             WHERE agentid = @agentid 
@@ -1133,7 +1133,7 @@ namespace CALMENO.InnerBLL.BLL.Customer
         /// <returns></returns>
         public static string GetProductVersionName(long companyid)
         {
-            DbHelper dbhelper = DbHelper.Create(DBType.Mysql, DALConfig.CoreConnString);
+            DbHelper dbhelper = DbHelper.Create(DBType.MySql, DALConfig.CoreConnString);
             string sql = @"SELECT c.lk_version,c.ProductVersion,c.HasCRMOA,c.ifoldpay,c.isnewversion,c.customertype,c.paytime,a.show_free
                             FROM global_company c
                             LEFT JOIN global_agent a ON c.AgentID = a.agentid
@@ -1164,7 +1164,7 @@ namespace CALMENO.InnerBLL.BLL.Customer
         {
             HashObject company = companyid > 0 ? UserLogin.GetCompany((int)companyid) : null;
 
-            DbHelper dbhelper = DbHelper.Create(DBType.Mysql, DALConfig.CoreConnString);
+            DbHelper dbhelper = DbHelper.Create(DBType.MySql, DALConfig.CoreConnString);
             string sql = "";
 
             if (company != null)

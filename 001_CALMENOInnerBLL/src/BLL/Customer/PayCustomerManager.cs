@@ -23,7 +23,7 @@ namespace CALMENO.InnerBLL.BLL.Customer
             data.Add("userid", userid);
             data.Add("remark", remark);
             data.Add("modifytime", DateTime.Now);
-            int rows = dal.ExecuteNonQuery(data, "sing_use_info", SqlType.PROC);
+            int rows = dal.ExecuteNonQuery(data, "sing_use_info", SqlType.StoredProcedure);
 
 
             if (rows <= 0)

@@ -14,12 +14,12 @@ namespace CALMENO.InnerBLL.BLL.Customer
 
         public static void CheckMobile(string mobile)
         {
-            HashObject data = dal.GetData(HashObject.CreateWith("cellphone", mobile), "is_company_exist", SqlType.PROC);
+            HashObject data = dal.GetData(HashObject.CreateWith("cellphone", mobile), "is_company_exist", SqlType.StoredProcedure);
             if (data.GetInt("counts", 0) > 0)
             {
                 throw new CCException("您已经注册过Fabrikam产品，如需定制方案请联系您的专属客服！", null, "error", null);
             }
-            data = dal.GetData(HashObject.CreateWith("cellphone", mobile), "is_ka_exist", SqlType.PROC);
+            data = dal.GetData(HashObject.CreateWith("cellphone", mobile), "is_ka_exist", SqlType.StoredProcedure);
             if (data.GetInt("counts", 0) > 0)
             {
                 throw new CCException("您已经申请过方案定制，请直接联系您的专属客服！", null, "error", null);
@@ -48,7 +48,7 @@ namespace CALMENO.InnerBLL.BLL.Customer
             param.Add("country", obj.GetString("country", "", 0, 0, "..."));
             param.Add("province", obj.GetString("province", "", 0, 0, "..."));
             param.Add("city", obj.GetString("city", "", 0, 0, "..."));
-            int rows = dal.ExecuteNonQuery(param, "add_ka", SqlType.PROC);
+            int rows = dal.ExecuteNonQuery(param, "add_ka", SqlType.StoredProcedure);
 
             if (rows <= 0)
             {

@@ -239,7 +239,7 @@ namespace CALMENO.InnerBLL.BLL.Order
 			whereParameters["id"] = payid;
 			dal.UpdateByWhere(setParameters, whereParameters);
 			whereParameters["status"] = 2;
-			dal.ExecuteNonQuery(whereParameters, "delete_unuse_order_pay", SqlType.Procedure);
+			dal.ExecuteNonQuery(whereParameters, "delete_unuse_order_pay", SqlType.StoredProcedure);
 		}
 
 		public HashObject CanBuyBaseProduct(long companyid, int productFlag, int usercount, OrderType orderType, bool is_for_franchiser)

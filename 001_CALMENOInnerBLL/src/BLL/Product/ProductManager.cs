@@ -26,7 +26,7 @@ namespace CALMENO.InnerBLL.BLL.Product
             HashObject param = new HashObject();
             param["flag"] = serviceType;
             param["#visible_type"] = VisibleTypeSql.loadSql(visibleType);
-            var rtn = dal.GetDataList(param, "load_type_by_flag", SqlType.Mysh, 0);
+            var rtn = dal.GetDataList(param, "load_type_by_flag", SqlType.MySql, 0);
             return rtn;
         }
         public HashObjectList LoadProductTypeTreeByFlag(ServiceType serviceType, VisibleType visibleType,bool is_for_franchiser,bool loadChildren = false,bool for_set_agent= false)
@@ -75,7 +75,7 @@ namespace CALMENO.InnerBLL.BLL.Product
             {
                 param.Add("#order", "product_flag ASC");
             }
-            var rtn = dal.GetDataList(param, "load_product_by_type", SqlType.Mysh, 0);
+            var rtn = dal.GetDataList(param, "load_product_by_type", SqlType.MySql, 0);
             if (loadChildren)
             {
                 foreach (var item in rtn)
@@ -97,13 +97,13 @@ namespace CALMENO.InnerBLL.BLL.Product
         {
             if (typeid == 0)
             {
-                var rtn = dal.GetDataList(null, "load_value_add_product_for_customer", SqlType.Mysh, 0);
+                var rtn = dal.GetDataList(null, "load_value_add_product_for_customer", SqlType.MySql, 0);
                 return rtn;
             }
             else
             {
                 var param = HashObject.CreateWith("typeid", typeid);
-                var rtn = dal.GetDataList(param, "load_value_add_product_for_customer_by_type", SqlType.Mysh, 0);
+                var rtn = dal.GetDataList(param, "load_value_add_product_for_customer_by_type", SqlType.MySql, 0);
                 return rtn;
             }
         }
@@ -115,7 +115,7 @@ namespace CALMENO.InnerBLL.BLL.Product
         public HashObjectList LoadProductByFlagForCustomer(ServiceType serviceType, bool loadChildren = false)
         {
             var param = HashObject.CreateWith("flag", (int)serviceType);
-            var rtn = dal.GetDataList(param, "load_product_by_flag_for_customer", SqlType.Mysh, 0);
+            var rtn = dal.GetDataList(param, "load_product_by_flag_for_customer", SqlType.MySql, 0);
 
             if (loadChildren)
             {
@@ -140,7 +140,7 @@ namespace CALMENO.InnerBLL.BLL.Product
         public HashObjectList LoadPriceTreeByProduct(long productid, VisibleType visibleType, bool loadChildren = false, bool isbase = false)
         {
             var load_sql = isbase ? "load_base_price_tree_by_product" : "load_price_tree_by_product";
-            var rtn = dal.GetDataList(HashObject.CreateWith("productid", productid).With("#visible_type", VisibleTypeSql.loadSql(visibleType)), load_sql, SqlType.Mysh, 0);
+            var rtn = dal.GetDataList(HashObject.CreateWith("productid", productid).With("#visible_type", VisibleTypeSql.loadSql(visibleType)), load_sql, SqlType.MySql, 0);
             if (loadChildren)
             {
                 foreach (var item in rtn)
@@ -161,7 +161,7 @@ namespace CALMENO.InnerBLL.BLL.Product
         /// <returns></returns>
         public HashObjectList LoadPriceByProduct(long productid, VisibleType visibleType)
         {
-            var rtn = dal.GetDataList(HashObject.CreateWith("productid", productid).With("#visible_type", VisibleTypeSql.loadSql(visibleType)), "load_price_by_product", SqlType.Mysh, 0);
+            var rtn = dal.GetDataList(HashObject.CreateWith("productid", productid).With("#visible_type", VisibleTypeSql.loadSql(visibleType)), "load_price_by_product", SqlType.MySql, 0);
             return rtn;
         }
         /// <summary>
@@ -173,7 +173,7 @@ namespace CALMENO.InnerBLL.BLL.Product
         public HashObjectList LoadPriceTreeByProductAndScale(long productid, int scale, VisibleType visibleType, bool isbase = false)
         {
             var load_sql = isbase ? "load_base_price_by_product_and_scale" : "load_price_by_product_and_scale";
-            var rtn = dal.GetDataList(HashObject.CreateWith("productid", productid).With("scale", scale).With("#visible_type", VisibleTypeSql.loadSql(visibleType)), load_sql, SqlType.Mysh, 0);
+            var rtn = dal.GetDataList(HashObject.CreateWith("productid", productid).With("scale", scale).With("#visible_type", VisibleTypeSql.loadSql(visibleType)), load_sql, SqlType.MySql, 0);
             return rtn;
         }
         /// <summary>
@@ -193,7 +193,7 @@ namespace CALMENO.InnerBLL.BLL.Product
                 load_sql = "load_one_price";
             }
             var param = HashObject.CreateWith("id", id);
-            var rtn = dal.GetData(param, load_sql, SqlType.Mysh);
+            var rtn = dal.GetData(param, load_sql, SqlType.MySql);
             return rtn;
         }
         /// <summary>
@@ -204,7 +204,7 @@ namespace CALMENO.InnerBLL.BLL.Product
         public HashObject LoadOnePriceDetail(long priceid)
         {
             var param = HashObject.CreateWith("priceid", priceid);
-            var rtn = dal.GetData(param, "load_one_price_detail", SqlType.Mysh);
+            var rtn = dal.GetData(param, "load_one_price_detail", SqlType.MySql);
             return rtn;
         }
         /// <summary>
@@ -215,7 +215,7 @@ namespace CALMENO.InnerBLL.BLL.Product
         public HashObject LoadImgByProduct(long productid)
         {
             var param = HashObject.CreateWith("productid", productid);
-            var rtn = dal.GetData(param, "load_img_by_product", SqlType.Mysh);
+            var rtn = dal.GetData(param, "load_img_by_product", SqlType.MySql);
             return rtn;
         }
         #endregion
@@ -227,7 +227,7 @@ namespace CALMENO.InnerBLL.BLL.Product
         public int AddToCart(HashObject param)
         {
 
-            var rtn = dal.ExecuteNonQuery(param, "add_price_to_cart", SqlType.Mysh);
+            var rtn = dal.ExecuteNonQuery(param, "add_price_to_cart", SqlType.MySql);
             return rtn;
         }
 
@@ -240,7 +240,7 @@ namespace CALMENO.InnerBLL.BLL.Product
         {
             var safeIds = priceids == null ? null : string.Join(",", priceids.Split(',').Select(o => o.Trim().Trim('\'')).Where(o => { long v; return long.TryParse(o, out v); }));
             HashObject param = HashObject.CreateWith("#priceids", safeIds);
-            HashObjectList rtn = dal.GetDataList(param, "load_price_by_ids", SqlType.Mysh, 0);
+            HashObjectList rtn = dal.GetDataList(param, "load_price_by_ids", SqlType.MySql, 0);
             return rtn;
 
         }
@@ -252,7 +252,7 @@ namespace CALMENO.InnerBLL.BLL.Product
         public HashObject LoadProductBalance(long companyid, long productid)
         {
             HashObject param = HashObject.CreateWith("companyid", companyid).With("productid", productid);
-            return dal.GetData(param, "load_customer_product_by_productid", SqlType.Mysh);
+            return dal.GetData(param, "load_customer_product_by_productid", SqlType.MySql);
         }
         /// <summary>
         /// 【客户/企业产品余额--所有产品】
@@ -262,7 +262,7 @@ namespace CALMENO.InnerBLL.BLL.Product
         public HashObjectList LoadProductBalance(long companyid)
         {
             HashObject param = HashObject.CreateWith("companyid", companyid);
-            return dal.GetDataList(param, "load_customer_product", SqlType.Mysh, 0);
+            return dal.GetDataList(param, "load_customer_product", SqlType.MySql, 0);
         }
         /// <summary>
         /// 【客户/企业产品余额--->品类】
@@ -273,7 +273,7 @@ namespace CALMENO.InnerBLL.BLL.Product
         public HashObjectList LoadProductBalanceByFlag(long companyid, ServiceType serviceType = ServiceType.BaseService)
         {
             HashObject param = HashObject.CreateWith("companyid", companyid).With("flag", serviceType);
-            var rtn = dal.GetDataList(param, "load_customer_product_by_flag", SqlType.Mysh, 0);
+            var rtn = dal.GetDataList(param, "load_customer_product_by_flag", SqlType.MySql, 0);
 
             if (serviceType == ServiceType.ValueAddService)
             {
@@ -321,7 +321,7 @@ namespace CALMENO.InnerBLL.BLL.Product
             {
                 load_sql = "insert_balance";
             }
-            return dal.ExecuteNonQuery(data, load_sql, SqlType.Mysh);
+            return dal.ExecuteNonQuery(data, load_sql, SqlType.MySql);
         }
         /// <summary>
         /// 【续费加载服务续订】
@@ -340,7 +340,7 @@ namespace CALMENO.InnerBLL.BLL.Product
                 //续费合同系统为教育版
                 //分账号点数已购买
                 param.Add("product_flag", 2);
-                rtn = dal.GetDataList(param, "load_product_by_flag", SqlType.Mysh, 0);
+                rtn = dal.GetDataList(param, "load_product_by_flag", SqlType.MySql, 0);
                 var companybll = new CustomerManager();
                 var companyinfo = companybll.GetAllInfo(companyid);
                 var childrenCount = companyinfo.GetInt("franchiser_usercount", 0);
@@ -352,7 +352,7 @@ namespace CALMENO.InnerBLL.BLL.Product
             }
             else
             {
-                rtn = dal.GetDataList(param, "load_one_price_detail_by_companyinfo", SqlType.Mysh, 0);
+                rtn = dal.GetDataList(param, "load_one_price_detail_by_companyinfo", SqlType.MySql, 0);
             }
             
             

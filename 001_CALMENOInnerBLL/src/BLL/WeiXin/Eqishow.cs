@@ -23,7 +23,7 @@ namespace CALMENO.InnerBLL.BLL.WeiXin
             try
             {
                 int offset = pageIndex * pageSize;
-                DbHelper db = DbHelper.Create(DBType.Mysql, ConfigurationManager.ConnectionStrings["eqishow"].ToString());
+                DbHelper db = DbHelper.Create(DBType.MySql, ConfigurationManager.ConnectionStrings["eqishow"].ToString());
                 HashObject p = new HashObject();
                 string sWhere = "1=1 and userid_int > 0 and delete_int = 0 and publishTime > 0 ";
                 if (!string.IsNullOrEmpty(cate) && cate.Trim() != "0")
@@ -66,7 +66,7 @@ namespace CALMENO.InnerBLL.BLL.WeiXin
 
         public HashObjectList GetCateList()
         {
-            DbHelper db = DbHelper.Create(DBType.Mysql, ConfigurationManager.ConnectionStrings["eqishow"].ToString());
+            DbHelper db = DbHelper.Create(DBType.MySql, ConfigurationManager.ConnectionStrings["eqishow"].ToString());
 
             string sql = string.Format("SELECT * FROM `cj_cate` WHERE TYPE='{0}'", "scene_type");
             return db.GetDataList(sql, null, 0, CommandType.Text);
@@ -96,7 +96,7 @@ namespace CALMENO.InnerBLL.BLL.WeiXin
 
             if (!string.IsNullOrEmpty(openid))
             {
-                DbHelper db = DbHelper.Create(DBType.Mysql, ConfigurationManager.ConnectionStrings["ccglobal"].ToString());
+                DbHelper db = DbHelper.Create(DBType.MySql, ConfigurationManager.ConnectionStrings["ccglobal"].ToString());
                 agentuserinfo = db.GetData(sql, HashObject.CreateWith("openid", openid)
                     .With("code", code), CommandType.Text);
 
@@ -116,7 +116,7 @@ namespace CALMENO.InnerBLL.BLL.WeiXin
         public HashObject GetAgentInfoByUserId(long userid)
         {
             HashObject agentinfo = null;
-            DbHelper db = DbHelper.Create(DBType.Mysql, ConfigurationManager.ConnectionStrings["ccglobal"].ToString());
+            DbHelper db = DbHelper.Create(DBType.MySql, ConfigurationManager.ConnectionStrings["ccglobal"].ToString());
             string sql = @"SELECT a.userid,a.agentid,a.openid,a.username,a.userrealname,if(a.tel='',b.phone,a.tel) as tel,a.qq,b.agentname,b.agentrealname 
                                 FROM global_agent_op a
                                 INNER JOIN global_agent b ON a.agentid=b.agentid
@@ -163,7 +163,7 @@ namespace CALMENO.InnerBLL.BLL.WeiXin
             {
                 return;
             }
-            DbHelper db = DbHelper.Create(DBType.Mysql, DALConfig.CoreConnString);
+            DbHelper db = DbHelper.Create(DBType.MySql, DALConfig.CoreConnString);
             UpdateAgentOpCode(code, userid, db);
         }
 

@@ -28,7 +28,7 @@ namespace CALMENO.InnerBLL.BLL.WeiXin
                 try
                 {
                     data["createtime", true] = DateTime.Now;
-                    DbHelper db = DbHelper.Create(DBType.Mysql, ConfigurationManager.ConnectionStrings["ccglobal"].ToString());
+                    DbHelper db = DbHelper.Create(DBType.MySql, ConfigurationManager.ConnectionStrings["ccglobal"].ToString());
                     string sql = string.Format("insert into {0}(userid,fromtype,fromid,optype,createtime) values(@userid,@fromtype,@fromid,@optype,@createtime);SELECT LAST_INSERT_ID();"
                         , "global_wx_sharelog");
                     object idobj = db.ExecuteScalar(sql, data, CommandType.Text);

@@ -71,7 +71,7 @@ namespace CALMENO.InnerBLL.BLL.Product.CallBack
 
             sql = sql + " AND t." + showSql + " AND i." + showSql + " AND p." + showSql;
             sql = sql + " ORDER BY i.orderindex,p.scale";
-            var list = dal.GetDataList(param, sql, SqlType.Sql, 0);
+            var list = dal.GetDataList(param, sql, SqlType.Text, 0);
             HashObject rtn = new HashObject();
             rtn["beforeprice", true] = 0;
             rtn["oldpriceid", true] = 0;

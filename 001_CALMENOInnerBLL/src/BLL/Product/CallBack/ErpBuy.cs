@@ -174,7 +174,7 @@ namespace CALMENO.InnerBLL.BLL.Product.CallBack
             objParamsValue.Add("product_flag", _priceFlag);
 
 
-            string _SQLPALLETE = @"SELECT p.*,i.product_name,i.scale_name,i.scale_unit,i.product_flag,i.ultmust
+            string sql = @"SELECT p.*,i.product_name,i.scale_name,i.scale_unit,i.product_flag,i.ultmust
                             FROM product_price p
                             LEFT JOIN product_info i ON p.productid = i.productid
                             LEFT JOIN product_type t ON i.typeid = t.typeid ";
@@ -187,8 +187,8 @@ namespace CALMENO.InnerBLL.BLL.Product.CallBack
             where += " AND t." + _sql +
                         " AND (i." + source_sql + " OR i.product_flag = @product_flag) AND p." + _sql;
 
-            _SQLPALLETE += filterWhere;
-            _SQLPALLETE += " ORDER BY i.orderindex,p.scale,p.years;";
+            sql += filterWhere;
+            sql += " ORDER BY i.orderindex,p.scale,p.years;";
 
             objParamsValue.Add("#where", where);
 
@@ -199,7 +199,7 @@ namespace CALMENO.InnerBLL.BLL.Product.CallBack
 
             HashObjectList plist = new HashObjectList();
 
-            var result = (List<HashObject>)dal.GetDataList(objParamsValue, _SQLPALLETE, SqlType.Mysql);
+            var result = dal.GetDataList(objParamsValue, sql, SqlType.MySql);
             foreach (HashObject r in result)
             {
                 bool isAdd = false;
