@@ -80,7 +80,7 @@ namespace CALMENO.ERP.Portal.Controllers
                 if (cacheObject == null)
                 {
                     var orderInfo = new OrderManager().LoadOrderPay(orderid);
-                    cacheObject = orderInfo == null || orderInfo.GetInt("status") != 2 ? false : true;
+                    cacheObject = orderInfo != null && orderInfo.GetInt("status") == (int)PayStatus.Successed;
 
                     WebCache.SetCache("FBB9AC82-C96F-45F2-9FCC-B1EF62E84E0E-WEIXIN_PAY_RESULT" + orderid, cacheObject, DateTime.Now.AddMinutes(5));
                 }
@@ -206,7 +206,7 @@ namespace CALMENO.ERP.Portal.Controllers
 
                 try
                 {
-                    if (((HashObject)find["header", true]).GetInt("status") != 10)
+                    if (((HashObject)find["header", true]).GetInt("status") != (int)OrderStatus.Finished)
                     {
                         ExecuteOrder(orderId, total_fee);
 
