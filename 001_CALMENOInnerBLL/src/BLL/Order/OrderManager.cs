@@ -34,7 +34,7 @@ namespace CALMENO.InnerBLL.BLL.Order
 				OrderType orderType = (OrderType)order.GetInt("ordertype", 0);
 				OrderOpType optype = (OrderOpType)order.GetInt("optype", 0);
 				decimal service_money = 0m;
-				if (order.GetInt("status", 0) != 10)
+				if (order.GetInt("status", 0) != OrderStatus.Finished._Int())
 				{
 					return;
 				}
@@ -765,7 +765,7 @@ namespace CALMENO.InnerBLL.BLL.Order
 			{
 				throw new CCException("没有找到该订单");
 			}
-			if (order.GetInt("status", 0) == 10 && order.GetInt("excuteresult", 0) == 0)
+			if (order.GetInt("status", 0) == OrderStatus.Finished._Int() && order.GetInt("excuteresult", 0) == OrderExcuteResult.Normal._Int())
 			{
 				throw new CCException("订单已经执行成功，请不要重复执行！");
 			}
@@ -789,12 +789,12 @@ namespace CALMENO.InnerBLL.BLL.Order
 					}
 					HashObject orderUpdate = new HashObject();
 					orderUpdate["is_recevie_customer_money", true] = (int)is_recevie_customer_money;
-					if (order.GetInt("excuteresult", 0) == 0)
+					if (order.GetInt("excuteresult", 0) == OrderExcuteResult.Normal._Int())
 					{
 						orderUpdate["paytime", true] = DateTime.Now;
 						orderUpdate["status", true] = OrderStatus.Finished;
 						UpdateOrder(orderUpdate, HashObject.CreateWith("orderid", orderid));
-						if (paylog == null || paylog.GetInt("status", 0) != 2)
+						if (paylog == null || paylog.GetInt("status", 0) != PayStatus.Successed._Int())
 						{
 							HashObject payUpdate = new HashObject();
 							payUpdate["status", true] = PayStatus.Successed;
@@ -956,7 +956,7 @@ namespace CALMENO.InnerBLL.BLL.Order
 						if (orderType == OrderType.BuyBase || orderType == OrderType.BuyBaseAndService)
 						{
 							companyUpdate.Add("customertype", CustomerType.Pay);
-							if (customer.GetInt("customertype", 0) != 2)
+							if (customer.GetInt("customertype", 0) != CustomerType.Pay._Int())
 							{
 								int smsCount = 0;
 								int.TryParse(Tools.LoadInnerCfg("sms_present_count"), out smsCount);
@@ -968,7 +968,7 @@ namespace CALMENO.InnerBLL.BLL.Order
 						}
 						companyUpdate.Add("customerlevel", CustomerLevel.Z);
 						DbHelper dbHelper = DbHelper.Create(DBType.MySql, DALConfig.CoreConnString);
-						if (customer.GetInt("customerlevel", 0) != 60)
+						if (customer.GetInt("customerlevel", 0) != CustomerLevel.Z._Int())
 						{
 							string sql = "insert into global_company_level_modify (companyid,old_level,new_level,is_sys_change,change_time) values (@companyid,@old_level,@new_level,@is_sys_change,@change_time);";
 							HashObject levelLog = new HashObject();
@@ -986,7 +986,7 @@ namespace CALMENO.InnerBLL.BLL.Order
 								companyUpdate.Add("salerid", 0);
 							}
 						}
-						if (customer.GetInt("customerlevel", 0) == 60 || companyUpdate.GetInt("customerlevel", 0) == 60)
+						if (customer.GetInt("customerlevel", 0) == CustomerLevel.Z._Int() || companyUpdate.GetInt("customerlevel", 0) == CustomerLevel.Z._Int())
 						{
 							companyUpdate.Add("is_intention", 0);
 						}
@@ -1012,7 +1012,7 @@ namespace CALMENO.InnerBLL.BLL.Order
 							dbHelper.ExecuteNonQuery(sql2, distributeLog, CommandType.Text);
 						}
 					}
-					if (customer.GetInt("customertype", 0) == 2 || companyUpdate.GetInt("customertype", 0) == 2)
+					if (customer.GetInt("customertype", 0) == CustomerType.Pay._Int() || companyUpdate.GetInt("customertype", 0) == CustomerType.Pay._Int())
 					{
 						if (orderType != OrderType.BuyService && !isForFranchiser)
 						{
@@ -1031,7 +1031,7 @@ namespace CALMENO.InnerBLL.BLL.Order
 						{
 							customerServices["groupid", true] = customerServices.GetLong("salerid", 0L);
 						}
-						if (order.GetInt("optype", 0) == 2)
+						if (order.GetInt("optype", 0) == OrderOpType.Customer._Int())
 						{
 							signingid = (customerServices.GetLong("salerid", 0L) > 0L) ? customerServices.GetLong("salerid", 0L) : customerServices.GetLong("serviceid", 0L);
 						}
