@@ -3,6 +3,7 @@ using System;
 using System.Web.Mvc;
 using CALMENO.Framework;
 using CALMENO.Public;
+using CALMENO.InnerBLL.Enum;
 using System.Text.RegularExpressions;
 #endregion
 
@@ -160,7 +161,7 @@ namespace CALMENO.ERP.Portal.Controllers
                 }
                 header.Add("username", new BuyBLL().GetSysopByProfleid(profileid).GetString("username", "", 0, 0, "..."));
                 orderDetailInfo["header", true] = header;
-                if (orderType == 3)
+                if (orderType == (int)OrderType.Upgrade)
                 {
                     HashObjectList oldList = new HashObjectList();//旧订单列表
                     HashObjectList pList = new HashObjectList();//升级订单列表
