@@ -10,13 +10,11 @@ using MySql.Data.Types;
 namespace CALMENO.DataAccess
 {
     /// <summary>
-    /// 数据库类型（各种写法为同一个值）
+    /// 数据库类型
     /// </summary>
     public enum DBType
     {
-        MySql = 0,
-        Mysql = 0,
-        MYSQL = 0
+        MySql
     }
 
     /// <summary>

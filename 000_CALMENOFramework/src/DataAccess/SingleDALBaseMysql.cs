@@ -10,18 +10,13 @@ using CALMENO.Public;
 namespace CALMENO.DataAccess.Extend
 {
     /// <summary>
-    /// 语句类型（各种写法都按命名语句或 SQL 文本执行）
+    /// 语句类型（都按命名语句或 SQL 文本执行）
     /// </summary>
     public enum SqlType
     {
         MySql,
-        Mysql,
-        Mysh,
-        PROC,
         Select,
-        Procedure,
         StoredProcedure,
-        Sql,
         Text
     }
 
@@ -31,7 +26,6 @@ namespace CALMENO.DataAccess.Extend
     public enum DBrwType
     {
         Read,
-        Readonly,
         Write
     }
 
