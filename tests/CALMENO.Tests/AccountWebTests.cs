@@ -7,7 +7,7 @@ using Xunit;
 namespace CALMENO.Tests
 {
     /// <summary>
-    /// W6-W17：验证码、短信、注册、各种登录、找回密码、定制、代理商与推广员申请、体验帐套（经 HTTP）
+    /// 验证码、短信、注册、各种登录、找回密码、定制、代理商与推广员申请、体验帐套（经 HTTP）
     /// </summary>
     public class AccountWebTests
     {
@@ -40,7 +40,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W6_PictureCodes()
+        public void PictureCodes()
         {
             var vcode = site.Get("/account/vcode");
             Assert.Equal("image/png", vcode.Content.Headers.ContentType.MediaType);
@@ -53,7 +53,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W7_SmsCodesAndChecks()
+        public void SmsCodesAndChecks()
         {
             string mobile = CustomerJobsTests.NewMobile();
             Assert.Contains("图片验证码错误", site.PostText("/account/sendmessage", "mobile=" + mobile + "&type=register&piccode=0000"));
@@ -87,7 +87,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W8_RegisterThenLoggedOn()
+        public void RegisterThenLoggedOn()
         {
             Assert.Equal("/account/logon", Site.Location(site.Get("/account/registersuc")));
             string mobile = CustomerJobsTests.NewMobile();
@@ -109,7 +109,7 @@ namespace CALMENO.Tests
         private string RegisterAgain(string mobile) => site.PostText("/account/sendmessage", "mobile=" + mobile + "&type=register&piccode=" + PicCode());
 
         [Fact]
-        public void W9_LogOnWaysRetriesAndEnterProduct()
+        public void LogOnWaysRetriesAndEnterProduct()
         {
             string mobile = CustomerJobsTests.NewMobile();
             Register(mobile);
@@ -179,7 +179,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W10_WeixinQrLogon()
+        public void WeixinQrLogon()
         {
             Assert.Contains("\"code\":1", site.PostText("/account/checkwxlogin", "tick=unknown"));
             HashObject qr = site.Text("/account/createwxqrcode").ToDictionary();
@@ -203,7 +203,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W11_UsbKeyLogOn()
+        public void UsbKeyLogOn()
         {
             string serial = Db.Unique("key");
             Db.Core.ExecuteNonQuery("INSERT INTO global_usbkey (serialno, utype, secret, profileid, opid) VALUES (@s, 1, 'keysecret', 2, 2)", HashObject.CreateWith("s", serial));
@@ -218,7 +218,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W12_ThirdPartyLogOn()
+        public void ThirdPartyLogOn()
         {
             Assert.Equal("/account/logon", Site.Location(site.Get("/account/openlogin")));
             string openid = Db.Unique("qq");
@@ -241,7 +241,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W13_ResetPassword()
+        public void ResetPassword()
         {
             string mobile = CustomerJobsTests.NewMobile();
             Register(mobile, "old123");
@@ -253,7 +253,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W14_CustomizationApply()
+        public void CustomizationApply()
         {
             string mobile = CustomerJobsTests.NewMobile();
             Assert.Contains("\"success\":true", site.PostText("/account/customizedmobilevalidate", "mobile=" + mobile));
@@ -265,7 +265,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W15_W16_AgentAndPromoterApplications()
+        public void AgentAndPromoterApplications()
         {
             string mobile = CustomerJobsTests.NewMobile(), openid = Db.Unique("wx");
             string code = SendSms(mobile, "agentapply");
@@ -292,7 +292,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W17_TrialAccounts()
+        public void TrialAccounts()
         {
             Assert.Equal("{\"success\":true}", site.PostText("/product/totry", "version=3&type=1"));
             Assert.Equal("/info.html", Site.Location(site.Get("/account/logon")));

@@ -10,7 +10,7 @@ using Xunit;
 namespace CALMENO.Tests
 {
     /// <summary>
-    /// L9、L10：经销商与分配规则、公司（星级、评分分配、ERP 接口）
+    /// 经销商与分配规则、公司（星级、评分分配、ERP 接口）
     /// </summary>
     public class AgentCompanyJobsTests
     {
@@ -22,7 +22,7 @@ namespace CALMENO.Tests
                 (p ?? new HashObject()).With("a", agentid).With("n", Db.Unique("op")).With("r", roleid));
 
         [Fact]
-        public void L9_DistributesSalersByPercentAndFirstSaler()
+        public void DistributesSalersByPercentAndFirstSaler()
         {
             long agent = NewAgent();
             long a = NewOp(agent, 2), b = NewOp(agent, 2, ", is_first_saler", HashObject.CreateWith("x", 1));
@@ -42,7 +42,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L9_DistributesByIndustryAndByAddressLimits()
+        public void DistributesByIndustryAndByAddressLimits()
         {
             long agent = NewAgent();
             long group = NewOp(agent, 8), x = NewOp(agent, 2, ", groupid", HashObject.CreateWith("x", group)), y = NewOp(agent, 2, ", groupid", HashObject.CreateWith("x", group));
@@ -71,7 +71,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L9_AgentAndPromoterApplications()
+        public void AgentAndPromoterApplications()
         {
             string openid = Db.Unique("wx"), mobile = CustomerJobsTests.NewMobile();
             AgentManager am = new AgentManager();
@@ -104,7 +104,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L9_LoadSalerInfo_FromReservePromoteCodeOrUser()
+        public void LoadSalerInfo_FromReservePromoteCodeOrUser()
         {
             long agent = NewAgent();
             long boss = NewOp(agent, 2, ", cannormal", HashObject.CreateWith("x", 1));
@@ -129,7 +129,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L10_ErpInterface_AnswersErrorsAndCallsStandIn()
+        public void ErpInterface_AnswersErrorsAndCallsStandIn()
         {
             Assert.Equal("客户帐套ID参数未正确传递！", CompanyManager.DoErpInterfaceByType(ErpInterface.clear_cache, new HashObject()).GetString("message"));
             Assert.Equal("客户需要切换的进销存版本号未正确传递！", CompanyManager.DoErpInterfaceByType(ErpInterface.change_version, HashObject.CreateWith("companyid", 1)).GetString("message"));
@@ -143,7 +143,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L10_StarsScoresAndScoreDistribution()
+        public void StarsScoresAndScoreDistribution()
         {
             long cid = Db.NewCompany();
             Assert.False(CompanyManager.ComputeCustomerStars(cid));

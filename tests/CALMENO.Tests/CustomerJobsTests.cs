@@ -12,7 +12,7 @@ using Xunit;
 namespace CALMENO.Tests
 {
     /// <summary>
-    /// L6、L11：客户注册（PC、手机、开放平台）、登录后的规则、跟进任务
+    /// 客户注册（PC、手机、开放平台）、登录后的规则、跟进任务
     /// </summary>
     public class CustomerJobsTests
     {
@@ -28,7 +28,7 @@ namespace CALMENO.Tests
         };
 
         [Fact]
-        public void L11_PublicCustomerRegister_CreatesCompanyOperatorAndSendsSms()
+        public void PublicCustomerRegister_CreatesCompanyOperatorAndSendsSms()
         {
             string mobile = NewMobile();
             HashObject ret = new CustomerManager().PublicCustomerRegister(RegisterData(mobile));
@@ -65,7 +65,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L11_PublicCustomerRegister_RefusesBadOrTakenMobile_AndUndoesFailedErpInit()
+        public void PublicCustomerRegister_RefusesBadOrTakenMobile_AndUndoesFailedErpInit()
         {
             CustomerManager cm = new CustomerManager();
             Assert.Throws<CCAlarm>(() => cm.PublicCustomerRegister(RegisterData("12345")));
@@ -84,7 +84,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L11_AnalyzeSourceFlag()
+        public void AnalyzeSourceFlag()
         {
             Assert.Equal(10, CustomerManager.AnalyzeSourceFlag(99999, "www.baidu.com", "http://www.baidu.com/baidu.php", 1));
             Assert.Equal(11, CustomerManager.AnalyzeSourceFlag(0, "cpro.baidu.com", "", 1));
@@ -96,7 +96,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L6_MRegister_ChecksSmsSignAndBindsOpenid()
+        public void MRegister_ChecksSmsSignAndBindsOpenid()
         {
             string mobile = NewMobile(), openid = Db.Unique("wx");
             HashObject data = HashObject.CreateWith("cellphone", mobile).With("password", "pw").With("smscode", "123456").With("smscode_s", "bad")
@@ -124,7 +124,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L6_OpenConnect_ChecksSignConfirmsRegistersThenLogsIn()
+        public void OpenConnect_ChecksSignConfirmsRegistersThenLogsIn()
         {
             string appid = Db.Unique("app"), uid = Db.Unique("u"), mobile = NewMobile();
             Db.Core.ExecuteNonQuery("INSERT INTO global_open_app (appid, appsecret, appname, platformname, agentid) VALUES (@a, 'sec', '测试应用', 'testapp', 1)", HashObject.CreateWith("a", appid));
@@ -149,7 +149,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L11_AfterLogin_CLevelGetsSalerAndZLevelGetsFollowTask()
+        public void AfterLogin_CLevelGetsSalerAndZLevelGetsFollowTask()
         {
             string openid = Db.Unique("wx"), mobile = NewMobile();
             HashObject data = HashObject.CreateWith("cellphone", mobile).With("password", "pw").With("smscode", "1").With("openid", openid).With("platform", "wxerp")
@@ -176,7 +176,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L11_ExclusiveServiceAndCompanyLookups()
+        public void ExclusiveServiceAndCompanyLookups()
         {
             string mobile = NewMobile();
             long cid = new CustomerManager().PublicCustomerRegister(RegisterData(mobile)).GetLong("companyid");

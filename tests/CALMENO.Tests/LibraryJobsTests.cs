@@ -11,7 +11,7 @@ using Xunit;
 namespace CALMENO.Tests
 {
     /// <summary>
-    /// L1-L5：需求反馈、禅道推送、签约使用标记、易企秀、微信分享日志
+    /// 需求反馈、禅道推送、签约使用标记、易企秀、微信分享日志
     /// </summary>
     public class LibraryJobsTests
     {
@@ -23,7 +23,7 @@ namespace CALMENO.Tests
             Db.Core.Insert("INSERT INTO global_company_work_log (workid, userid, deal_status, deal_content, deal_time) VALUES (@w, @u, 1, '已处理', NOW())", HashObject.CreateWith("w", workid).With("u", userid));
 
         [Fact]
-        public void L1_WorkFeedback_ListsPagesLogsAndMarksRead()
+        public void WorkFeedback_ListsPagesLogsAndMarksRead()
         {
             long cid = Db.NewCompany(), tester = Db.NewAgentOp(21), saler = Db.NewAgentOp(2);
             long w1 = NewWork(cid, "需求一"), w2 = NewWork(cid, "需求二", status: 1), w3 = NewWork(cid, "需求三");
@@ -53,7 +53,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L1_WorkFeedback_RefusesBadParameters()
+        public void WorkFeedback_RefusesBadParameters()
         {
             Assert.Equal("参数错误", WorkManager.GetWorkProcessList(0, 10, 1).GetString("message"));
             Assert.Equal("参数错误", WorkManager.GetWorkProcessList(1, 10, 0).GetString("message"));
@@ -66,7 +66,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L2_ZenTao_PushesWorkAndWritesBackNumber()
+        public void ZenTao_PushesWorkAndWritesBackNumber()
         {
             long cid = Db.NewCompany(), op = Db.NewAgentOp(3);
             long work = NewWork(cid, "请增加导出", op, 2);
@@ -91,7 +91,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L3_SignUseInfo_MarksCompany()
+        public void SignUseInfo_MarksCompany()
         {
             long cid = Db.NewCompany();
             Assert.True(new PayCustomerManager().SignUseInfo(cid, NoOrYes.Yes, 5, 6, "已签约使用"));
@@ -102,7 +102,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L4_Eqishow_ScenesCategoriesAndAgentUsers()
+        public void Eqishow_ScenesCategoriesAndAgentUsers()
         {
             int cate = new Random().Next(100000, 999999);
             string[] scenes = { "1,0,1,A", "1,0,1,B", "1,0,1,C", "1,1,1,D", "1,0,0,E", "1,0,1,EXCEPT1", "0,0,1,F" };
@@ -139,7 +139,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L5_ShareLog_AddsRowOnlyWithAllFields()
+        public void ShareLog_AddsRowOnlyWithAllFields()
         {
             GlobalWXShareLog log = new GlobalWXShareLog();
             HashObject data = HashObject.CreateWith("userid", 7).With("fromtype", (int)EnumWXShareFromType.eqishow).With("fromid", 99).With("optype", (int)EnumWXShareOpType.ShareTimeline);

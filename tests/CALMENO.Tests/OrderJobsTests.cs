@@ -11,7 +11,7 @@ using Xunit;
 namespace CALMENO.Tests
 {
     /// <summary>
-    /// L7、L8：产品目录与余额、订单提交与执行（回调、余额、返点）
+    /// 产品目录与余额、订单提交与执行（回调、余额、返点）
     /// </summary>
     public class OrderJobsTests
     {
@@ -40,7 +40,7 @@ namespace CALMENO.Tests
         private static HashObject One(string sql, long id) => Db.Core.GetData(sql, HashObject.CreateWith("id", id));
 
         [Fact]
-        public void L8_NewBuyMakesTrialCustomerPayingThenRefusesSecondBuy()
+        public void NewBuyMakesTrialCustomerPayingThenRefusesSecondBuy()
         {
             long cid = NewTrialCustomer();
             OrderManager om = new OrderManager();
@@ -75,7 +75,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L8_RenewUpgradeAndValueAddedProducts()
+        public void RenewUpgradeAndValueAddedProducts()
         {
             long cid = NewTrialCustomer();
             OrderManager om = new OrderManager();
@@ -123,7 +123,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L8_RebatesAndPromoterShares()
+        public void RebatesAndPromoterShares()
         {
             long grand = Db.Core.Insert("INSERT INTO global_agent (agentname, discount) VALUES (@n, 0.4)", HashObject.CreateWith("n", Db.Unique("g")));
             long parent = Db.Core.Insert("INSERT INTO global_agent (agentname, discount, parentid) VALUES (@n, 0.5, @p)", HashObject.CreateWith("n", Db.Unique("p")).With("p", grand));
@@ -155,7 +155,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void L7_CatalogueTreesAndCart()
+        public void CatalogueTreesAndCart()
         {
             ProductManager pm = new ProductManager();
             HashObjectList types = pm.LoadProductTypeTreeByFlag(ServiceType.BaseService, VisibleType.Customer, false, true);

@@ -9,7 +9,7 @@ using Xunit;
 namespace CALMENO.Tests
 {
     /// <summary>
-    /// W18、W20-W23：购买方案、选购与下单、客户中心、支付与订单执行、抽奖（经 HTTP）
+    /// 购买方案、选购与下单、客户中心、支付与订单执行、抽奖（经 HTTP）
     /// </summary>
     public class ShopWebTests
     {
@@ -54,7 +54,7 @@ namespace CALMENO.Tests
         private static string Query(IDictionary<string, string> p) => string.Join("&", p.Select(x => x.Key + "=" + Uri.EscapeDataString(x.Value)));
 
         [Fact]
-        public void W18_PaySchemeAndFreeService()
+        public void PaySchemeAndFreeService()
         {
             Assert.DoesNotContain("您的专属客服", site.Text("/product/payscheme"));
             Assert.Contains("专属客服", site.Text("/service/applyfree"));
@@ -64,7 +64,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W20_ChooseAndOrderProducts()
+        public void ChooseAndOrderProducts()
         {
             Assert.Contains("参数丢失", site.Text("/buy/companysure"));
             Assert.Contains("请填写正确的手机号码", site.PostText("/buy/companysure", "telephone=12&buyType=0"));
@@ -106,7 +106,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W21_CustomerCentreAndCancel()
+        public void CustomerCentreAndCancel()
         {
             Assert.Equal("/account/logon", Site.Location(site.Get("/service/usercenter")));
             long cid = LoggedOnCustomer(out string mobile);
@@ -138,7 +138,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W22_PayingAndNotifications()
+        public void PayingAndNotifications()
         {
             long cid = LoggedOnCustomer(out _);
             long alipayOrder = SubmitOnSite(cid, 0, 102);
@@ -210,7 +210,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W23_Lottery()
+        public void Lottery()
         {
             Assert.Contains("请先登录", site.Text("/lottery/gettodaylotterychancecount"));
             Assert.DoesNotContain("range", site.Text("/lottery/getlotterylist"));

@@ -7,7 +7,7 @@ using Xunit;
 namespace CALMENO.Tests
 {
     /// <summary>
-    /// L12：工具方法与枚举辅助（走私有 MariaDB）
+    /// 工具方法与枚举辅助（走私有 MariaDB）
     /// </summary>
     public class ToolsTests
     {

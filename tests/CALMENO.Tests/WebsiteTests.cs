@@ -6,14 +6,14 @@ using Xunit;
 namespace CALMENO.Tests
 {
     /// <summary>
-    /// W1-W5、W19：宣传页面、访客来源、经销商、资讯、打印模板、插件与客户端下载（经 HTTP 访问网站）
+    /// 宣传页面、访客来源、经销商、资讯、打印模板、插件与客户端下载（经 HTTP 访问网站）
     /// </summary>
     public class WebsiteTests
     {
         private readonly Site site = new Site();
 
         [Fact]
-        public void W1_MarketingPagesAndRedirects()
+        public void MarketingPagesAndRedirects()
         {
             foreach (var page in new[] { "/", "/home/new", "/home/aboutus", "/mobile/index", "/mobile/landingpage", "/product/valueadd", "/product/payscheme", "/product/onlinetry", "/lottery/index", "/lottery/mobileindex", "/error/index" })
             {
@@ -28,7 +28,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W2_VisitorSourceCookiesAndLog()
+        public void VisitorSourceCookiesAndLog()
         {
             string marker = Db.Unique("v");
             site.Get("/home/new?agentid=1&sourceflag=12&customerid=55&promoteCode=55_2&m=" + marker, "https://www.baidu.com/s?wd=%E8%BF%9B%E9%94%80%E5%AD%98&utm_term=erp");
@@ -51,14 +51,14 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W3_AgentOfDomainAndAccountColumns()
+        public void AgentOfDomainAndAccountColumns()
         {
             Assert.Equal("{\"agentid\":1,\"islaiken\":false}", site.Text("/home/getagentinfo"));
             Assert.Contains("\"accountname\"", site.Text("/home/test"));
         }
 
         [Fact]
-        public void W4_NewsListsArticlesAndDownloadLog()
+        public void NewsListsArticlesAndDownloadLog()
         {
             string list = site.Text("/news/news");
             Assert.Contains("门店管理功能上线", list);
@@ -81,7 +81,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W5_PrintTemplatesListSearchAndDownload()
+        public void PrintTemplatesListSearchAndDownload()
         {
             string all = site.Text("/printtemplate/index");
             Assert.Contains("销售出库单（A4）", all);
@@ -99,7 +99,7 @@ namespace CALMENO.Tests
         }
 
         [Fact]
-        public void W19_PluginAndClientVersionsAndBrowserInfo()
+        public void PluginAndClientVersionsAndBrowserInfo()
         {
             Assert.Equal("{\"version\":\"3.2.1.0\"}", site.Text("/product/getpluginversion"));
             Assert.Equal("{\"version\":\"3.2.1.0\"}", site.Text("/product/checkclient"));
