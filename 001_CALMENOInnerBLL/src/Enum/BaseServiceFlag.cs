@@ -23,10 +23,10 @@ namespace CALMENO.InnerBLL.Enum
         [Description("基础版")]
         B2C_Base = 20,
         [Description("标准版")]
-        B2C_Prof = 0x15,
+        B2C_Prof = 21,
         [Description("高级版")]
-        B2C_Senior = 0x16,
+        B2C_Senior = 22,
         [Description("旗舰版")]
-        B2C_Ult = 0x17
+        B2C_Ult = 23
     }
 }

@@ -27,14 +27,14 @@ namespace CALMENO.InnerBLL.Enum
         [Description("正式客户登录过期")]
         SH_Pay_Login_Expire = 26,
         [Description("日常跟进")]
-        SH_Normal = 0x1b,
+        SH_Normal = 27,
         [Description("10天未上手")]
-        SH_Unused = 0x1c,
+        SH_Unused = 28,
         [Description("预约跟进")]
-        SH_Bespoke = 0x1d,
+        SH_Bespoke = 29,
         [Description("未接通")]
-        SH_Not_Answer = 0x1e,
+        SH_Not_Answer = 30,
         [Description("【渠道】日常跟进")]
-        QD_Normal = 0x1f
+        QD_Normal = 31
     }
 }

@@ -15,22 +15,22 @@ namespace CALMENO.InnerBLL.Enum
         [Description("服装鞋帽"), Sort(3)]
         FZXM = 20,
         [Description("母婴用品"), Sort(4)]
-        MYYP = 0x15,
+        MYYP = 21,
         [Description("食品快消品"), Sort(5)]
         SPKX = 30,
         [Description("医药制品"), Sort(6)]
-        YYZP = 0x1f,
+        YYZP = 31,
         [Description("化妆用品"), Sort(7)]
-        HZYP = 0x20,
+        HZYP = 32,
         [Description("生鲜农贸"), Sort(8)]
-        SXNM = 0x21,
-        [Description("通用行业"), Sort(0xc)]
+        SXNM = 33,
+        [Description("通用行业"), Sort(12)]
         TYHY = 40,
         [Description("五金建材"), Sort(9)]
-        WJJC = 0x29,
+        WJJC = 41,
         [Description("机械机电"), Sort(10)]
-        JXJD = 0x2a,
+        JXJD = 42,
         [Description("汽修汽配"), Sort(11)]
-        QXQP = 0x2b
+        QXQP = 43
     }
 }

@@ -33,7 +33,7 @@ namespace CALMENO.InnerBLL.Enum
         [Description("终端销量查询"), Sort(13)]
         JXSXSGL = 13,
         [Description("其他"), Sort(14)]
-        QT = 0x63,
+        QT = 99,
         [Description("库存")]
         Kc = KCGL,
         [Description("销售")]

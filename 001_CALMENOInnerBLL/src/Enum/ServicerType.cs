@@ -19,6 +19,6 @@ namespace CALMENO.InnerBLL.Enum
         [Description("产品测试")]
         ProductTest,
         [Description("其他")]
-        Other = 0x63
+        Other = 99
     }
 }
